@@ -157,6 +157,11 @@ class PuzzleData{
 	public List<string> completedPuzzles = new List<string>();
 }
 
+[System.Serializable]
+class PositionData{
+	public Dictionary<string, float> positions = new Dictionary<string, float>();
+}
+
 /// <summary>
 /// Deserialization only resolves the save classes, generic collections, string and float. Any other
 /// type name throws, which rejects unexpected types in save files.

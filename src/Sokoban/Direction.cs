@@ -1,0 +1,9 @@
+namespace Sokoban {
+
+    public enum Direction {
+        Left,
+        Right,
+        Up,
+        Down
+    }
+}
