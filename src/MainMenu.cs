@@ -102,12 +102,11 @@ public class MainMenu : MonoBehaviour {
         resolutionIndex = resolutions.Count - 1;
         
         if(PlayerPrefs.HasKey("resX")){
-            // This search walks Screen.resolutions, not the deduplicated list, and matches on
-            // width alone. If the two lists differ, the index can land on a different entry than
-            // the stored one.
+            // The stored mode is found in the list that the arrows step through, by width and
+            // height.
             resolutionIndex = 0;
-            foreach(Resolution r in Screen.resolutions){
-                if(r.width == PlayerPrefs.GetInt("resX")){
+            foreach(Resolution r in resolutions){
+                if(r.width == PlayerPrefs.GetInt("resX") && r.height == PlayerPrefs.GetInt("resY")){
                     break;
                 }
                 resolutionIndex++;
@@ -128,7 +127,7 @@ public class MainMenu : MonoBehaviour {
             Cursor.visible = false;
         }
 
-        currentLanguage.text = PlayerPrefs.GetString("Language");
+        currentLanguage.text = PlayerPrefs.GetString("Language", "English");
         
         languages = new string[10];
         languages[0] = "English";
@@ -142,8 +141,7 @@ public class MainMenu : MonoBehaviour {
         languages[8] = "Japanese";
         languages[9] = "Korean";
         
-        // Gives -1 when the stored language is missing or not in the list. LanguageUp then moves
-        // to index 0, and LanguageDown does nothing because -1 is not 0.
+        // With no language stored, English is read, at index 0.
         languageIndex = System.Array.IndexOf(languages, currentLanguage.text);
 
         if(PlayerPrefs.HasKey("waterOn")){

@@ -22,7 +22,7 @@ public class SaveSlotTests
         save.AddPosition("PlayerPosition", new Vector3(18, -9, 0));
         save.SavePositions();
 
-        Harness.Restart();
+        Engine.Reset();
         save = NewSaveData();
         save.LoadGame(2);
         Assert.Equal(new[] { "Level 87", "Level 86" }, save.completedPuzzles);

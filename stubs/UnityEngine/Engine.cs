@@ -32,6 +32,9 @@ namespace UnityEngine
 
         internal class Repeat { public MonoBehaviour owner; public string method; public double next; public float rate; }
 
+        /// <summary>True while a scene load will take effect at the end of a frame.</summary>
+        public static bool loadPending { get { return pendingScene != null || (pendingAsync != null && pendingAsync.allowSceneActivation); } }
+
         /// <summary>Adds a scene builder; build indices follow the order of registration.</summary>
         public static void RegisterScene(string name, Action build) { scenes.Add(new KeyValuePair<string, Action>(name, build)); }
 

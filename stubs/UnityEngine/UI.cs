@@ -168,6 +168,12 @@ namespace UnityEngine.SceneManagement
     {
         public string name;
         public int buildIndex;
+
+        /// <summary>The scene's top objects; those kept on load belong to no scene.</summary>
+        public GameObject[] GetRootGameObjects()
+        {
+            return Engine.objects.FindAll(go => go.transform.parent == null && !go.keptOnLoad).ToArray();
+        }
     }
 
     /// <summary>Loads take effect at the end of the frame, by the builders the host registered.</summary>
