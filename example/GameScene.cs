@@ -1,10 +1,282 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.PostProcessing;
+using UnityEngine.UI;
+using Sokoban;
 
 public static partial class Scenes
 {
+    /// <summary>Triggers sit on Unity's "Ignore Raycast" layer, the player on a layer of its own.</summary>
+    const int TriggerLayer = 2, PlayerLayer = 8;
+    /// <summary>What the pieces' rays and probes hit: everything but triggers and the player.</summary>
+    const int SolidMask = ~((1 << TriggerLayer) | (1 << PlayerLayer));
+
+    static GameHud hud;
+
+    /// <summary>An object with a unit box collider at a world position.</summary>
+    static GameObject Block(string name, Transform parent, float x, float y, string tag, bool trigger = false)
+    {
+        GameObject go = Make(name, parent);
+        go.transform.position = new Vector3(x, y, 0);
+        go.tag = tag;
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.isTrigger = trigger;
+        if (trigger) go.layer = TriggerLayer;
+        return go;
+    }
+
+    /// <summary>A wall at each cell of the rectangle's edge, but for the listed gaps.</summary>
+    static void WallEdge(Transform parent, int x0, int y0, int x1, int y1, params int[] gapXs)
+    {
+        Transform walls = Make("Walls", parent).transform;
+        for (int x = x0; x <= x1; x++)
+            for (int y = y0; y <= y1; y++)
+                if ((x == x0 || x == x1 || y == y0 || y == y1) && !(y == y1 && System.Array.IndexOf(gapXs, x) >= 0))
+                    Block("Wall", walls, x, y, "Wall");
+    }
+
+    /// <summary>
+    /// A pipe: a root with a WaterController (and, for a movable piece, a CubeController and a
+    /// Rigidbody), a Tile per cell with a mesh, and an Opening at a tile's centre with a marker
+    /// half a cell out on the side that it faces.
+    /// </summary>
+    static GameObject Pipe(Transform pipes, string kind, float x, float y, Vector3[] tiles, params Vector3[] openings)
+    {
+        GameObject root = Make(kind == "S" ? "StartPipe" : kind == "E" ? "EndPipe" : "Pipe", pipes);
+        root.transform.position = new Vector3(x, y, 0);
+        root.tag = kind == "S" ? "PipeStart" : kind == "E" ? "PipeEnd" : "Crate";
+        WaterController water = root.AddComponent<WaterController>();
+        water.isStart = kind == "S";
+        water.isEnd = kind == "E";
+        if (kind == "P")
+        {
+            root.AddComponent<CubeController>().rayCastMask = SolidMask;
+            root.AddComponent<Rigidbody>().isKinematic = true;
+        }
+        for (int i = 0; i < tiles.Length; i++)
+        {
+            GameObject tile = Make("Tile", root.transform);
+            tile.tag = "Tile";
+            tile.transform.localPosition = tiles[i];
+            tile.AddComponent<BoxCollider>();
+            GameObject mesh = Make("PipeMesh", tile.transform);
+            mesh.tag = "PipeMesh";
+            mesh.AddComponent<MeshRenderer>();
+        }
+        // Openings come in pairs: the tile's offset, then the side it faces.
+        for (int i = 0; i < openings.Length; i += 2)
+        {
+            Transform tile = root.transform.GetChild(System.Array.FindIndex(tiles, t => t == openings[i]));
+            GameObject opening = Make("Opening", tile);
+            opening.tag = "Opening";
+            Make("Marker", opening.transform).transform.localPosition = openings[i + 1] * 0.5f;
+        }
+        if (kind == "E")
+        {
+            GameObject hum = Make("SuccessHum", root.transform, typeof(AudioSource));
+            hum.tag = "SuccessHum";
+        }
+        return root;
+    }
+
+    static readonly Vector3[] One = { Vector3.zero };
+    static readonly Vector3 O = Vector3.zero, L = Vector3.left, R = Vector3.right, U = Vector3.up, D = Vector3.down;
+
+    /// <summary>
+    /// A level container: its walls, its hidden Pipes, and its LevelTrigger with the entrance
+    /// (TriggerEnter) in the top wall's gap, the cell above it (TriggerExit) and a camera spot.
+    /// </summary>
+    static Transform Level(Transform group, string name, string title, int x0, int y0, int x1, int y1, int entranceX)
+    {
+        Transform level = Make(name, group).transform;
+        WallEdge(level, x0, y0, x1, y1, entranceX);
+        // The trigger object stands outside the entrance: the player's place is saved there.
+        GameObject trigger = Make("LevelTrigger", level);
+        trigger.transform.position = new Vector3(entranceX, y1 + 1, 0);
+        LevelTrigger lt = trigger.AddComponent<LevelTrigger>();
+        lt.levelTitle = title;
+        Block("TriggerEnter", trigger.transform, entranceX, y1, "TriggerEnter", true);
+        Block("TriggerExit", trigger.transform, entranceX, y1 + 1, "TriggerExit", true);
+        lt.cameraPositionObject = Make("CameraSpot", trigger.transform);
+        lt.cameraPositionObject.transform.position = new Vector3((x0 + x1) / 2f, (y0 + y1) / 2f + 1.4f, -14);
+        lt.pipesObject = Make("Pipes", level);
+        lt.pipesObject.SetActive(false);
+        return lt.pipesObject.transform;
+    }
+
+    /// <summary>The simplest puzzle: a start pipe, an end pipe a gap apart, and a piece above the gap.</summary>
+    static Transform SmallLevel(Transform group, string name, int x0)
+    {
+        Transform pipes = Level(group, name, "", x0, -16, x0 + 4, -13, x0 + 2);
+        Pipe(pipes, "S", x0 + 1, -15, One, O, R);
+        Pipe(pipes, "E", x0 + 3, -15, One, O, L);
+        Pipe(pipes, "P", x0 + 2, -14, One, O, L, O, R);
+        return pipes;
+    }
+
+    /// <summary>A row of pieces that make a gate, blocking like walls.</summary>
+    static GameObject Gate(string name, float x, float y)
+    {
+        GameObject gate = Make(name);
+        Transform row = Make("Row", gate.transform).transform;
+        for (int i = -2; i <= 2; i++) Block("Piece", row, x + i, y, "Wall").AddComponent<MeshRenderer>();
+        return gate;
+    }
+
+    static Text HudText(string name, Transform canvas, string words, bool active = true)
+    {
+        Text t = Label(name, canvas, words);
+        t.gameObject.SetActive(active);
+        return t;
+    }
+
     /// <summary>The overworld, `all_scenes-newer`.</summary>
     static void Game()
     {
         InputManager();
+        Make("Music", null, typeof(AudioSource));
+        Transform canvas = Make("Canvas").transform;
+
+        hud = Make("GameHud", null, typeof(AudioSource)).AddComponent<GameHud>();
+        hud.cantSound = Clip("cant");
+        hud.canSound = Clip("can");
+        hud.restartSound = Clip("restart");
+        hud.flutterSound = Clip("flutter");
+        hud.endSong = Clip("end song");
+        hud.pushSound = Clip("push");
+        hud.rotateUpSound = Clip("rotate up");
+        hud.rotateDownSound = Clip("rotate down");
+        hud.rotateSound = Clip("rotate");
+        hud.hitMetalSound = Clip("hit metal");
+        hud.hitHedgeSound = Clip("hit hedge");
+        hud.selectSound = Clip("select");
+        hud.solvedSound = Make("SolvedSound", hud.transform).AddComponent<AudioSource>();
+        hud.countUpSound = Make("CountUpSound", hud.transform).AddComponent<AudioSource>();
+        hud.movePipeSource = Make("MovePipeSource", hud.transform).AddComponent<AudioSource>();
+        hud.rotateSource = Make("RotateSource", hud.transform).AddComponent<AudioSource>();
+        hud.hitMetalSource = Make("HitMetalSource", hud.transform).AddComponent<AudioSource>();
+        hud.masterMixer = new AudioMixer { name = "Master" };
+        hud.pipeMaterial = new Material { name = "Pipe", color = new Color(0.3f, 0.5f, 0.8f) };
+        hud.magnetMaterial = new Material { name = "Magnet", color = new Color(0.7f, 0.3f, 0.3f) };
+        hud.fading = MakeFading(canvas);
+        hud.fading.fadeImage.canvasRenderer.SetAlpha(0f);
+
+        // The pause menu: its buttons are wired with the pause menu's jobs.
+        hud.pauseMenu = Make("PauseMenu", canvas).gameObject;
+        hud.countText = Label("CountText", hud.pauseMenu.transform, "");
+        hud.continueButton = MakeButton("ContinueButton", hud.pauseMenu.transform, "CONTINUE", hud.UnpauseMenu);
+        hud.fastTravelContainer = Make("FastTravel", hud.pauseMenu.transform);
+        hud.controlsContainer = Make("Controls", canvas);
+        Label("ControlsText", hud.controlsContainer.transform, "ARROWS MOVE  Z UNDO  X REDO  R RESTART  ESC PAUSE");
+        hud.controlsBackButton = MakeButton("ControlsBackButton", hud.controlsContainer.transform, "BACK", hud.ToggleControls);
+        hud.uiInstructions = Label("Instructions", canvas, "Z UNDO  X REDO  ESC PAUSE").gameObject;
+        hud.tutorialText1 = HudText("WelcomeText", canvas, "WELCOME HOME!");
+        hud.tutorialText2 = HudText("PushHint", canvas, "WALK INTO A PIPE TO PUSH IT", false);
+        hud.mainCountText = HudText("MainCount", canvas, "", false);
+
+        // The player, its texts and the cameras.
+        GameObject playerObject = Make("Player", null, typeof(BoxCollider), typeof(Animator), typeof(AudioSource));
+        playerObject.tag = "Player";
+        playerObject.layer = PlayerLayer;
+        playerObject.transform.position = new Vector3(18, -11, 0);
+        playerObject.GetComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+        playerObject.AddComponent<Rigidbody>().isKinematic = true;
+        PlayerController player = playerObject.AddComponent<PlayerController>();
+        hud.player = player;
+        player.gameHud = hud;
+        player.rayCastMask = SolidMask;
+        player.playerGraphics = Make("Graphics", playerObject.transform).transform;
+        player.playerGraphics.localScale = new Vector3(0.4f, 0.4f, 0.4f);
+        player.moveSound = Clip("step");
+        player.moveSound2 = Clip("step grass");
+        player.moveSoundWood = Clip("step wood");
+        player.failToPushSound = Clip("blocked");
+        player.levelText = Label("LevelTitle", canvas, "");
+        player.levelImage = Make("LevelImage", canvas, typeof(RectTransform)).AddComponent<Image>();
+        player.unsolveText = Label("UnsolveText", canvas, "PRESS R TO PLAY AGAIN").gameObject;
+        player.deadText = Label("DeadText", canvas, "DEAD. PRESS Z TO UNDO").gameObject;
+        player.soBrokenText = Label("SoBrokenText", canvas, "SO BROKEN! ONLY PUSHES ARE RECORDED NOW");
+
+        GameObject cam = Make("Main Camera", null, typeof(Camera), typeof(PostProcessingBehaviour));
+        Camera2DFollow follow = cam.AddComponent<Camera2DFollow>();
+        follow.target = playerObject.transform;
+        follow.gameHud = hud;
+        player.camFollow = follow;
+        hud.camMain = cam.GetComponent<Camera>();
+        hud.camPause = Make("Pause Camera", null, typeof(Camera)).GetComponent<Camera>();
+
+        // The levels: five behind the first gate near the start point, and the last one.
+        Transform levels = Make("Levels").transform;
+        hud.levelsParent = levels.gameObject;
+        Transform tier1 = Make("Tier 1", levels).transform;
+
+        Transform pipes = Level(tier1, "Level 87", "FIRST STEPS", 15, -16, 21, -13, 18);
+        Pipe(pipes, "S", 16, -15, One, O, R);
+        Pipe(pipes, "E", 20, -15, One, O, L);
+        Pipe(pipes, "P", 18, -14, new[] { L, O, R }, L, L, R, R);
+
+        pipes = Level(tier1, "Level 86", "TWO IN A ROW", 23, -17, 31, -13, 27);
+        Pipe(pipes, "S", 26, -16, One, O, R);
+        Pipe(pipes, "E", 28, -16, One, O, L);
+        Pipe(pipes, "P", 27, -14, One, O, L, O, R);
+        Pipe(pipes, "P", 27, -15, One, O, L, O, R);
+        Pipe(pipes, "P", 25, -16, One, O, L, O, R);
+        Pipe(pipes, "P", 29, -16, One, O, L, O, R);
+
+        SmallLevel(tier1, "Level 69", 33);
+        SmallLevel(tier1, "Level 75", 39);
+        SmallLevel(tier1, "Level 91", 45);
+
+        Transform levelEnd = Make("Level End", levels).transform;
+        Make("Pipes", levelEnd).SetActive(false);
+
+        GameObject boni = Make("Boni");
+        hud.levelsBoniParent = Make("BoniLevels", boni.transform);
+
+        hud.Gates1 = Gate("Gates 1", 35, 14.4f);
+        hud.Gates2 = Gate("Gates 2", 45, 21.9f);
+        hud.Gates3 = Gate("Gates 3", 64, 35.9f);
+        hud.Gates4 = Gate("Gates 4", 36, 55.4f);
+        hud.Gates5 = Gate("Gates 5", -1.5f, 27.9f);
+        hud.GateLastLevel = Gate("Gate End", -36, 29.4f);
+        hud.ghostUncle = Make("GhostUncle");
+        hud.ghostUncle.SetActive(false);
+        hud.uncleGhost = hud.ghostUncle.transform;
+
+        // The uncle's house and the ending's parts, used by the ending.
+        hud.uncle = Make("Uncle").AddComponent<SpriteRenderer>();
+        hud.uncleSprite1 = new Sprite { name = "uncle 1" };
+        hud.uncleSprite2 = new Sprite { name = "uncle 2" };
+        hud.uncleSprite3 = new Sprite { name = "uncle 3" };
+        hud.uncleSprite4 = new Sprite { name = "uncle 4" };
+        hud.uncleSleepParticles = Make("SleepParticles", hud.uncle.transform);
+        hud.hutInterior = Make("Interior");
+        hud.hutExterior = Make("Exterior");
+        hud.hutInterior.SetActive(false);
+        hud.outsideUncleHouse = Make("OutsideUncleHouse").transform;
+        hud.outsideUncleHouse.position = new Vector3(21, -9, 0);
+        hud.citizenContainer = Make("Citizens");
+        hud.musicTriggerContainer = Make("MusicTriggers");
+        hud.cameraTriggers = Make("CameraTriggers");
+        hud.cameraTriggers.SetActive(false);
+        hud.finalColliders = Make("FinalColliders");
+        hud.finalColliders.SetActive(false);
+        hud.finalDialogue = Make("FinalDialogue");
+        hud.finalDialogue.SetActive(false);
+        hud.dialogueBox = Make("DialogueBox", canvas);
+        hud.dialogueBox.SetActive(false);
+
+        Transform final = Make("Final").transform;
+        Transform finalPipes = Make("FinalPipes", final).transform;
+        GameObject finalStart = Pipe(finalPipes, "S", 16, -6, One, O, R);
+        hud.finalStartPipeOpening = finalStart.transform.GetChild(0).GetChild(1).gameObject;
+        GameObject finalPipe = Pipe(finalPipes, "P", 18, -7, One, O, L, O, R);
+        finalPipe.GetComponent<WaterController>().isFinalPipe = true;
+        finalPipe.SetActive(false);
+        hud.finalPipe = finalPipe.GetComponent<CubeController>();
+        hud.finalEndPipe = Pipe(finalPipes, "E", 19, -6, One, O, L).GetComponent<WaterController>();
+        hud.dummyPipe = Make("DummyPipe", finalPipes);
+        hud.dummyPipe.SetActive(false);
     }
 }

@@ -1,10 +1,65 @@
 using System.Text;
+using UnityEngine;
+using Sokoban;
 
-/// <summary>The game's part of the view: filled in with the game scene.</summary>
+/// <summary>
+/// The game's part of the view: the player's cell, the level the player is in, the solved count,
+/// and a map of the cells around the player, top row first:
+///   @ player   # wall or gate   o open hole   _ filled hole   : level entrance   . floor
+///   S start pipe   E/e end pipe with/without water   P/p piece with/without water
+///   W/w a solved puzzle's fixed pipe with/without water
+/// </summary>
 static class GameView
 {
-    public static string Describe(Sokoban.GameHud hud)
+    const int HalfWidth = 7, HalfHeight = 4;
+
+    public static string Describe(GameHud hud)
     {
-        return "";
+        StringBuilder v = new StringBuilder();
+        Vector3 p = hud.player.transform.position;
+        int px = Mathf.FloorToInt(p.x + 0.5f), py = Mathf.FloorToInt(p.y + 0.5f);
+        int containers = 0;
+        foreach (Transform group in hud.levelsParent.transform)
+            containers += group.name == "Level End" ? 1 : group.childCount;
+        v.AppendLine("  player: (" + px + ", " + py + ")" + (hud.player.isInPuzzle ? "  in: " + hud.currentLevel : "")
+            + "  solved: " + hud.levelsSolved + " / " + containers);
+        for (int y = py + HalfHeight; y >= py - HalfHeight; y--)
+        {
+            StringBuilder row = new StringBuilder("  ");
+            for (int x = px - HalfWidth; x <= px + HalfWidth; x++) row.Append(x == px && y == py ? '@' : Cell(x, y));
+            v.AppendLine(row.ToString());
+        }
+        return v.ToString();
+    }
+
+    static char Cell(int x, int y)
+    {
+        char c = Tile(x, y, -1);
+        if (c != ' ') return c;
+        c = Tile(x, y, 0);
+        if (c != ' ') return c;
+        bool hole = false, entrance = false;
+        foreach (Collider col in Physics.OverlapSphere(new Vector3(x, y, 0), 0.25f))
+        {
+            if (col.tag == "Wall") return '#';
+            if (col.tag == "WallPlayer") hole = true;
+            if (col.tag == "TriggerEnter") entrance = true;
+        }
+        if (hole) return Tile(x, y, 1) != ' ' ? '_' : 'o';
+        return entrance ? ':' : '.';
+    }
+
+    /// <summary>The pipe tile at that cell and depth, or a space.</summary>
+    static char Tile(int x, int y, int z)
+    {
+        foreach (Collider col in Physics.OverlapSphere(new Vector3(x, y, z), 0.25f))
+        {
+            if (col.tag != "Tile") continue;
+            WaterController w = col.transform.parent.GetComponent<WaterController>();
+            string tag = col.transform.parent.tag;
+            char c = tag == "PipeStart" ? 's' : tag == "PipeEnd" ? 'e' : tag == "WallPipe" ? 'w' : 'p';
+            return w != null && w.isFlowing ? char.ToUpperInvariant(c) : c;
+        }
+        return ' ';
     }
 }

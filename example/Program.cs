@@ -18,6 +18,9 @@ using UnityEngine.UI;
 ///   select NAME                   the event system's selection
 ///   quit                          end the program
 /// </summary>
+/// <summary>A command that can't be carried out.</summary>
+public class UsageException : Exception { public UsageException(string message) : base(message) { } }
+
 public static class Program
 {
     /// <summary>A frame cap for settling after a command: 20 s of game time.</summary>
@@ -36,7 +39,7 @@ public static class Program
             if (line.Length == 0 || line.StartsWith("#")) continue;
             Console.WriteLine("> " + line);
             try { Run(line); }
-            catch (ArgumentException e) { Console.WriteLine(e.Message); continue; }
+            catch (UsageException e) { Console.WriteLine(e.Message); continue; }
             catch (Exception e) { Console.Error.WriteLine(e); }
             if (quit) break;
             Console.WriteLine(View());
@@ -66,11 +69,11 @@ public static class Program
         switch (w[0])
         {
             case "press":
-                if (w.Length < 2) throw new ArgumentException("press KEY[+KEY...] [FRAMES]");
+                if (w.Length < 2) throw new UsageException("press KEY[+KEY...] [FRAMES]");
                 Press(w[1].Split('+').Select(Key).ToArray(), w.Length > 2 ? int.Parse(w[2]) : 1);
                 break;
             case "wait":
-                if (w.Length < 2) throw new ArgumentException("wait SECONDS");
+                if (w.Length < 2) throw new UsageException("wait SECONDS");
                 Engine.RunSeconds(float.Parse(w[1], CultureInfo.InvariantCulture));
                 break;
             case "click":
@@ -78,7 +81,7 @@ public static class Program
                 break;
             case "set":
                 Slider s = Find(w).GetComponent<Slider>();
-                if (s == null || w.Length < 3) throw new ArgumentException("set SLIDER VALUE");
+                if (s == null || w.Length < 3) throw new UsageException("set SLIDER VALUE");
                 s.value = float.Parse(w[2], CultureInfo.InvariantCulture);
                 break;
             case "select":
@@ -88,7 +91,7 @@ public static class Program
                 quit = true;
                 return;
             default:
-                throw new ArgumentException("commands: press KEY[+KEY...] [FRAMES], wait SECONDS, click NAME, set NAME VALUE, select NAME, quit");
+                throw new UsageException("commands: press KEY[+KEY...] [FRAMES], wait SECONDS, click NAME, set NAME VALUE, select NAME, quit");
         }
         if (!quit) Settle();
     }
@@ -97,7 +100,7 @@ public static class Program
     {
         string name = string.Join(" ", w.Skip(1).Where(x => w[0] != "set" || x != w[w.Length - 1]));
         GameObject go = GameObject.Find(name);
-        if (go == null) throw new ArgumentException("no active object named " + name);
+        if (go == null) throw new UsageException("no active object named " + name);
         return go;
     }
 
@@ -114,7 +117,7 @@ public static class Program
         }
         KeyCode k;
         if (Enum.TryParse(name, true, out k)) return k;
-        throw new ArgumentException("unknown key " + name);
+        throw new UsageException("unknown key " + name);
     }
 
     public static void Press(KeyCode[] keys, int frames = 1)
@@ -132,27 +135,30 @@ public static class Program
         Toggle t = go.GetComponent<Toggle>();
         if (b != null && b.interactable) b.onClick.Invoke();
         else if (t != null && t.interactable) t.isOn = !t.isOn;
-        else if (b == null && t == null) throw new ArgumentException(go.name + " is no button or toggle");
+        else if (b == null && t == null) throw new UsageException(go.name + " is no button or toggle");
     }
 
-    /// <summary>Runs frames until the player and the pipes are still, no load is pending and no fade runs.</summary>
+    /// <summary>Runs frames until the player and the pipes are still, no load is pending and the screen is not black.</summary>
     public static void Settle()
     {
+        bool loading = true;
         for (int i = 0; i < SettleCap && !quit; i++)
         {
-            if (i > 0 && !Engine.loadPending && Still()) break;
+            // The frame after a load runs the new scene's Starts.
+            if (!loading && !Engine.loadPending && Still()) break;
+            loading = Engine.loadPending;
             Engine.Frame();
         }
     }
 
     static bool Still()
     {
+        // A black or fading screen goes on to what follows it.
         GameObject fade = GameObject.Find("FadeImage");
-        float a = fade == null ? 0f : fade.GetComponent<Image>().canvasRenderer.GetAlpha();
-        if (a > 0.01f && a < 0.99f) return false;
+        if (fade != null && fade.GetComponent<Image>().canvasRenderer.GetAlpha() > 0.01f) return false;
         Sokoban.GameHud hud = Hud();
         if (hud == null) return true;
-        if (hud.player.isMoving || hud.isAnimating || hud.pipesAreFalling || hud.isUndoing) return false;
+        if (hud.player.isMoving || !hud.player.canMove || hud.player.input != Vector2.zero || hud.isAnimating || hud.pipesAreFalling || hud.isUndoing) return false;
         return hud.cubes == null || hud.cubes.All(c => c == null || (!c.isMoving && !c.isFalling));
     }
 
@@ -167,7 +173,7 @@ public static class Program
     {
         StringBuilder v = new StringBuilder();
         v.AppendLine("scene: " + SceneManager.GetActiveScene().name);
-        foreach (Text t in Active<Text>())
+        foreach (Text t in Active<Text>().Where(t => t.canvasRenderer.GetAlpha() > 0.01f))
         {
             float a = t.canvasRenderer.GetAlpha();
             v.AppendLine("  " + t.name + ": " + t.text + (a < 0.99f ? " (alpha " + a.ToString("0.00", CultureInfo.InvariantCulture) + ")" : ""));

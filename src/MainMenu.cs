@@ -208,6 +208,7 @@ public class MainMenu : MonoBehaviour {
         // Written every time the menu starts, for use by code that runs after the menu.
         PlayerPrefs.SetInt("loadedFromMainMenu", 1);
         fading.BeginFade(-1);
+        StartCoroutine(LoadThat());
     }
 
     bool canLoad;

@@ -37,6 +37,36 @@ static class Harness
     public static string Text(string name) { return Get<Text>(name).text; }
     public static string Selected { get { return UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name; } }
 
+    public static Sokoban.GameHud Hud { get { return Get<Sokoban.GameHud>("GameHud"); } }
+    public static Sokoban.PlayerController Player { get { return Hud.player; } }
+    public static Vector3 PlayerAt { get { return Player.transform.position; } }
+
+    /// <summary>Launches the program and starts a slot from the menu.</summary>
+    public static void StartSlot(int slot)
+    {
+        Launch();
+        Run("press Return", "click StartButton", "click Slot" + slot + "Button");
+    }
+
+    /// <summary>Steps such as "D R9 U": a direction letter, then how many presses (default 1).</summary>
+    public static void Walk(string steps)
+    {
+        foreach (string step in steps.Split(' '))
+        {
+            string key = step[0] == 'L' ? "Left" : step[0] == 'R' ? "Right" : step[0] == 'U' ? "Up" : "Down";
+            int n = step.Length > 1 ? int.Parse(step.Substring(1)) : 1;
+            for (int i = 0; i < n; i++) Program.Run("press " + key);
+        }
+    }
+
+    /// <summary>The pipe of a level whose root stands at that cell.</summary>
+    public static GameObject PipeAt(string level, float x, float y)
+    {
+        foreach (Transform pipe in GameObject.Find(level).transform.Find("Pipes"))
+            if (Mathf.Approximately(pipe.position.x, x) && Mathf.Approximately(pipe.position.y, y)) return pipe.gameObject;
+        return null;
+    }
+
     /// <summary>Saves a slot through the game's SaveData, as playing would.</summary>
     public static void SaveSlot(int slot, int puzzles, bool position = true)
     {

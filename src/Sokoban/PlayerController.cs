@@ -127,8 +127,7 @@ namespace Sokoban {
         }
 
         /// <summary>
-        /// Fades the text in over 0.5 s, holds it for 5 s, then hides it. Deactivating straight
-        /// after starting the fade-out means the fade-out is never seen.
+        /// Fades the text in over 0.5 s, holds it for 5 s, then hides it.
         /// </summary>
         private IEnumerator SoBrokenText() {
             soBrokenText.canvasRenderer.SetAlpha(0f);
@@ -137,6 +136,7 @@ namespace Sokoban {
             yield return WaitFor.Seconds(5f);
             soBrokenText.canvasRenderer.SetAlpha(1f);
             soBrokenText.CrossFadeAlpha(0f, 0.5f, false);
+            yield return WaitFor.Seconds(0.5f);
             soBrokenText.gameObject.SetActive(false);
         }
 
