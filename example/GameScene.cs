@@ -26,13 +26,13 @@ public static partial class Scenes
         return go;
     }
 
-    /// <summary>A wall at each cell of the rectangle's edge, but for the listed gaps.</summary>
-    static void WallEdge(Transform parent, int x0, int y0, int x1, int y1, params int[] gapXs)
+    /// <summary>A wall at each cell of the rectangle's edge, but for the gap at (gapX, gapY).</summary>
+    static void WallEdge(Transform parent, int x0, int y0, int x1, int y1, int gapX, int gapY)
     {
         Transform walls = Make("Walls", parent).transform;
         for (int x = x0; x <= x1; x++)
             for (int y = y0; y <= y1; y++)
-                if ((x == x0 || x == x1 || y == y0 || y == y1) && !(y == y1 && System.Array.IndexOf(gapXs, x) >= 0))
+                if ((x == x0 || x == x1 || y == y0 || y == y1) && !(x == gapX && y == gapY))
                     Block("Wall", walls, x, y, "Wall");
     }
 
@@ -85,25 +85,50 @@ public static partial class Scenes
 
     /// <summary>
     /// A level container: its walls, its hidden Pipes, and its LevelTrigger with the entrance
-    /// (TriggerEnter) in the top wall's gap, the cell above it (TriggerExit) and a camera spot.
+    /// (TriggerEnter) in a gap of the top wall (or of the bottom wall), the cell outside it
+    /// (TriggerExit) and a camera spot.
     /// </summary>
-    static Transform Level(Transform group, string name, string title, int x0, int y0, int x1, int y1, int entranceX)
+    static Transform Level(Transform group, string name, string title, int x0, int y0, int x1, int y1, int entranceX, bool fromBelow = false)
     {
         Transform level = Make(name, group).transform;
-        WallEdge(level, x0, y0, x1, y1, entranceX);
+        int entranceY = fromBelow ? y0 : y1, outsideY = fromBelow ? y0 - 1 : y1 + 1;
+        WallEdge(level, x0, y0, x1, y1, entranceX, entranceY);
         // The trigger object stands outside the entrance: the player's place is saved there.
         GameObject trigger = Make("LevelTrigger", level);
-        trigger.transform.position = new Vector3(entranceX, y1 + 1, 0);
+        trigger.transform.position = new Vector3(entranceX, outsideY, 0);
         LevelTrigger lt = trigger.AddComponent<LevelTrigger>();
         lt.levelTitle = title;
-        Block("TriggerEnter", trigger.transform, entranceX, y1, "TriggerEnter", true);
-        Block("TriggerExit", trigger.transform, entranceX, y1 + 1, "TriggerExit", true);
+        Block("TriggerEnter", trigger.transform, entranceX, entranceY, "TriggerEnter", true);
+        Block("TriggerExit", trigger.transform, entranceX, outsideY, "TriggerExit", true);
         lt.cameraPositionObject = Make("CameraSpot", trigger.transform);
         lt.cameraPositionObject.transform.position = new Vector3((x0 + x1) / 2f, (y0 + y1) / 2f + 1.4f, -14);
         lt.pipesObject = Make("Pipes", level);
         lt.pipesObject.SetActive(false);
         return lt.pipesObject.transform;
     }
+
+    /// <summary>Holes: a WallPlayer collider in each cell at the board, nothing below.</summary>
+    static void Holes(Transform level, int x0, int x1, int y)
+    {
+        Transform holes = Make("Holes", level).transform;
+        for (int x = x0; x <= x1; x++) Block("Hole", holes, x, y, "WallPlayer");
+    }
+
+    /// <summary>A piece whose first tile is its joint: an L, or an S with STilePosition on its tiles.</summary>
+    static CubeController Bent(Transform pipes, bool isS, float x, float y, Vector3[] tiles, params Vector3[] openings)
+    {
+        CubeController cube = Pipe(pipes, "P", x, y, tiles, openings).GetComponent<CubeController>();
+        cube.isS = isS;
+        cube.isL = !isS;
+        cube.jointTiles = new[] { cube.transform.GetChild(0).gameObject };
+        if (isS) foreach (Transform t in cube.transform) t.gameObject.AddComponent<STilePosition>();
+        return cube;
+    }
+
+    static void Magnetic(GameObject pipe) { pipe.GetComponent<WaterController>().isMagnetic = true; }
+
+    /// <summary>A wall one layer above the board: it stops raised pieces, not the player.</summary>
+    static void HighWall(Transform level, float x, float y) { Block("HighWall", level, x, y, "Wall").transform.position = new Vector3(x, y, -1); }
 
     /// <summary>The simplest puzzle: a start pipe, an end pipe a gap apart, and a piece above the gap.</summary>
     static Transform SmallLevel(Transform group, string name, int x0)
@@ -227,6 +252,70 @@ public static partial class Scenes
         SmallLevel(tier1, "Level 69", 33);
         SmallLevel(tier1, "Level 75", 39);
         SmallLevel(tier1, "Level 91", 45);
+
+        // The piece rules, left of the start point: below the path and above it.
+        Transform tier2 = Make("Tier 2", levels).transform;
+        Vector3 up = Vector3.up, down = Vector3.down, back = Vector3.back;
+
+        // A plain piece drops into a hole and fills it; a long piece is pushed over it.
+        pipes = Level(tier2, "Level 70", "HOLES", 7, -18, 13, -13, 10);
+        Holes(pipes.parent, 8, 12, -15);
+        Pipe(pipes, "P", 10, -14, One, O, L, O, R);
+        Pipe(pipes, "P", 10, -16, new[] { L, O, R }, L, L, R, R);
+        Pipe(pipes, "S", 8, -17, One, O, R);
+        Pipe(pipes, "E", 12, -17, One, O, L);
+
+        // An L pushed at its joint tips its two other tiles into the holes they lie over.
+        pipes = Level(tier2, "Level 78", "TIPPING", -1, -18, 5, -13, 2);
+        Holes(pipes.parent, 0, 4, -15);
+        Bent(pipes, false, 2, -14, new[] { O, down, down + R });
+        Pipe(pipes, "P", 2, -16, new[] { L, O, R }, L, L, R, R);
+        Pipe(pipes, "S", 0, -17, One, O, R);
+        Pipe(pipes, "E", 4, -17, One, O, L);
+
+        // An S whose pivot lies two rows from the row it is pushed at.
+        pipes = Level(tier2, "Level 52", "S BEND", -9, -19, -3, -13, -6);
+        Holes(pipes.parent, -5, -4, -15);
+        Bent(pipes, true, -6, -16, new[] { 2 * up + R, 2 * up, up + R, up + 2 * R });
+        Pipe(pipes, "S", -8, -18, One, O, R);
+        Pipe(pipes, "E", -4, -18, One, O, L);
+
+        // A standing L tips over onto the board.
+        pipes = Level(tier2, "Level 51", "STANDING", 8, -10, 12, -5, 10, true);
+        Bent(pipes, false, 10, -9, new[] { O, back, R }, O, L, back, back);
+        Pipe(pipes, "S", 9, -8, One, O, R);
+        Pipe(pipes, "E", 10, -6, One, O, down);
+
+        // A standing L whose landing is a wall only leans, and an L too long to tip.
+        pipes = Level(tier2, "Level 53", "LEANING", 0, -10, 6, -4, 2, true);
+        Bent(pipes, false, 2, -9, new[] { O, back, R });
+        Block("Hedge", pipes.parent.Find("Walls"), 2, -7, "Wall");
+        Holes(pipes.parent, 4, 5, -6);
+        Holes(pipes.parent, 4, 4, -7);
+        Bent(pipes, false, 4, -8, new[] { O, up, 2 * up, 2 * up + R });
+        Pipe(pipes, "S", 1, -6, One, O, R);
+        Pipe(pipes, "E", 3, -6, One, O, L);
+
+        // A raised piece: carried by the piece under it, or left to fall on the player.
+        pipes = Level(tier2, "Level 50", "FALLING", -8, -10, -4, -5, -6, true);
+        Pipe(pipes, "P", -6, -8, One);
+        Pipe(pipes, "P", -6, -9, new[] { back, up + back });
+        HighWall(pipes.parent, -6, -7);
+        Pipe(pipes, "P", -5, -8, One);
+        Pipe(pipes, "P", -5, -9, new[] { up + back });
+        Pipe(pipes, "S", -7, -6, One, O, R);
+        Pipe(pipes, "E", -5, -6, One, O, L);
+
+        // Magnetic pieces whose openings meet move, hold and fall together.
+        pipes = Level(tier2, "Level 55", "MAGNETS", -16, -10, -10, -5, -13, true);
+        Holes(pipes.parent, -13, -12, -7);
+        Magnetic(Pipe(pipes, "P", -13, -8, One, O, R));
+        Magnetic(Pipe(pipes, "P", -12, -8, One, O, L));
+        Magnetic(Pipe(pipes, "P", -15, -8, One, O, R));
+        Magnetic(Pipe(pipes, "P", -14, -8, One, O, L));
+        Block("Wall", pipes.parent.Find("Walls"), -14, -7, "Wall");
+        Pipe(pipes, "S", -15, -6, One, O, R);
+        Pipe(pipes, "E", -11, -6, One, O, L);
 
         Transform levelEnd = Make("Level End", levels).transform;
         Make("Pipes", levelEnd).SetActive(false);

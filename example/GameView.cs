@@ -7,7 +7,7 @@ using Sokoban;
 /// and a map of the cells around the player, top row first:
 ///   @ player   # wall or gate   o open hole   _ filled hole   : level entrance   . floor
 ///   S start pipe   E/e end pipe with/without water   P/p piece with/without water
-///   W/w a solved puzzle's fixed pipe with/without water
+///   W/w a solved puzzle's fixed pipe with/without water   ^ a piece raised above the board
 /// </summary>
 static class GameView
 {
@@ -34,9 +34,8 @@ static class GameView
 
     static char Cell(int x, int y)
     {
-        char c = Tile(x, y, -1);
-        if (c != ' ') return c;
-        c = Tile(x, y, 0);
+        if (Tile(x, y, -1) != ' ') return '^';
+        char c = Tile(x, y, 0);
         if (c != ' ') return c;
         bool hole = false, entrance = false;
         foreach (Collider col in Physics.OverlapSphere(new Vector3(x, y, 0), 0.25f))

@@ -137,7 +137,7 @@ public class GameTests
         Assert.Contains("Level 87", Hud.completedPuzzles);
         Assert.Equal(1, told);
         Assert.Equal(5, Hud.levelsSolved);
-        Assert.Equal("5 / 6", Hud.mainCountText.text);
+        Assert.Equal("5 / 13", Hud.mainCountText.text);
         Assert.False(Hud.Gates1.activeSelf);
         Assert.True(Hud.ghostUncle.activeSelf);
         Assert.Equal("Player", Get<Camera2DFollow>("Main Camera").target.name);
