@@ -160,7 +160,11 @@ public static partial class Scenes
     static void Game()
     {
         InputManager();
-        Make("Music", null, typeof(AudioSource));
+        Make("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        AudioSource music = Make("Music", null, typeof(AudioSource)).GetComponent<AudioSource>();
+        music.clip = Clip("home");
+        music.loop = true;
+        music.Play();
         Transform canvas = Make("Canvas").transform;
 
         hud = Make("GameHud", null, typeof(AudioSource)).AddComponent<GameHud>();
@@ -187,14 +191,19 @@ public static partial class Scenes
         hud.fading = MakeFading(canvas);
         hud.fading.fadeImage.canvasRenderer.SetAlpha(0f);
 
-        // The pause menu: its buttons are wired with the pause menu's jobs.
+        // The pause menu; selecting any of its buttons plays the select sound.
         hud.pauseMenu = Make("PauseMenu", canvas).gameObject;
-        hud.countText = Label("CountText", hud.pauseMenu.transform, "");
-        hud.continueButton = MakeButton("ContinueButton", hud.pauseMenu.transform, "CONTINUE", hud.UnpauseMenu);
-        hud.fastTravelContainer = Make("FastTravel", hud.pauseMenu.transform);
+        Transform pause = hud.pauseMenu.transform;
+        hud.countText = Label("CountText", pause, "");
+        hud.continueButton = MakeButton("ContinueButton", pause, "CONTINUE", hud.UnpauseMenu, hud.SelectSound);
+        MakeButton("ControlsButton", pause, "CONTROLS", hud.ToggleControls, hud.SelectSound);
+        hud.fastTravelContainer = Make("FastTravel", pause);
+        UnityEngine.Events.UnityAction[] travels = { hud.Fast1, hud.Fast2, hud.Fast3, hud.Fast4, hud.Fast5, hud.Fast6 };
+        for (int i = 0; i < 6; i++) MakeButton("FastTravel" + (i + 1), hud.fastTravelContainer.transform, "PLACE " + (i + 1), travels[i], hud.SelectSound);
+        MakeButton("ExitButton", pause, "EXIT", hud.ExitToMainMenu, hud.SelectSound);
         hud.controlsContainer = Make("Controls", canvas);
         Label("ControlsText", hud.controlsContainer.transform, "ARROWS MOVE  Z UNDO  X REDO  R RESTART  ESC PAUSE");
-        hud.controlsBackButton = MakeButton("ControlsBackButton", hud.controlsContainer.transform, "BACK", hud.ToggleControls);
+        hud.controlsBackButton = MakeButton("ControlsBackButton", hud.controlsContainer.transform, "BACK", hud.ToggleControls, hud.SelectSound);
         hud.uiInstructions = Label("Instructions", canvas, "Z UNDO  X REDO  ESC PAUSE").gameObject;
         hud.tutorialText1 = HudText("WelcomeText", canvas, "WELCOME HOME!");
         hud.tutorialText2 = HudText("PushHint", canvas, "WALK INTO A PIPE TO PUSH IT", false);
@@ -322,13 +331,14 @@ public static partial class Scenes
 
         GameObject boni = Make("Boni");
         hud.levelsBoniParent = Make("BoniLevels", boni.transform);
+        Make("Pipes", Make("Bonus 1", hud.levelsBoniParent.transform).transform).SetActive(false);
 
-        hud.Gates1 = Gate("Gates 1", 35, 14.4f);
-        hud.Gates2 = Gate("Gates 2", 45, 21.9f);
-        hud.Gates3 = Gate("Gates 3", 64, 35.9f);
-        hud.Gates4 = Gate("Gates 4", 36, 55.4f);
-        hud.Gates5 = Gate("Gates 5", -1.5f, 27.9f);
-        hud.GateLastLevel = Gate("Gate End", -36, 29.4f);
+        hud.Gates1 = Gate("Gates 1", 35, 14);
+        hud.Gates2 = Gate("Gates 2", 45, 22);
+        hud.Gates3 = Gate("Gates 3", 64, 36);
+        hud.Gates4 = Gate("Gates 4", 36, 55);
+        hud.Gates5 = Gate("Gates 5", -2, 28);
+        hud.GateLastLevel = Gate("Gate End", -36, 29);
         hud.ghostUncle = Make("GhostUncle");
         hud.ghostUncle.SetActive(false);
         hud.uncleGhost = hud.ghostUncle.transform;
@@ -340,16 +350,41 @@ public static partial class Scenes
         hud.uncleSprite3 = new Sprite { name = "uncle 3" };
         hud.uncleSprite4 = new Sprite { name = "uncle 4" };
         hud.uncleSleepParticles = Make("SleepParticles", hud.uncle.transform);
-        hud.hutInterior = Make("Interior");
-        hud.hutExterior = Make("Exterior");
+        // The uncle's house: a hut with a wooden floor and a door at the bottom.
+        Transform hut = Make("UncleHouse").transform;
+        WallEdge(hut, 18, -8, 24, -2, 21, -8);
+        Transform hutTrigger = Make("HutTrigger", hut).transform;
+        Block("TriggerEnter", hutTrigger, 21, -7, "TriggerEnter", true);
+        Block("TriggerExit", hutTrigger, 21, -9, "TriggerExit", true);
+        Make("CamPosition", hut).transform.position = new Vector3(21, -3.6f, -14);
+        hud.hutExterior = Make("Exterior", hut);
+        hud.hutInterior = Make("Interior", hut);
         hud.hutInterior.SetActive(false);
+        Transform floors = Make("Floors").transform;
+        Block("Wood", floors, 21, -5, "WalkSound", true).GetComponent<BoxCollider>().size = new Vector3(5, 5, 1);
+        Block("null", floors, 21, -8, "WalkSound", true);
+
+        // Music triggers, each a column across the path; the world's south edge.
+        hud.musicTriggerContainer = Make("MusicTriggers");
+        Block("MusicWest", hud.musicTriggerContainer.transform, 14, -11.5f, "MusicTrigger", true).AddComponent<MusicTrigger>().song = Clip("west");
+        Block("MusicHome", hud.musicTriggerContainer.transform, 16, -11.5f, "MusicTrigger", true).AddComponent<MusicTrigger>().song = music.clip;
+        foreach (Transform t in hud.musicTriggerContainer.transform) t.GetComponent<BoxCollider>().size = new Vector3(1, 2, 1);
+        Transform bounds = Make("OutOfBounds").transform;
+        GameObject edge = Block("OutOfBounds (1)", bounds, 5, -21, "Untagged", true);
+        edge.GetComponent<BoxCollider>().size = new Vector3(60, 1, 1);
+        edge.AddComponent<OutOfBounds>();
         hud.outsideUncleHouse = Make("OutsideUncleHouse").transform;
         hud.outsideUncleHouse.position = new Vector3(21, -9, 0);
         hud.citizenContainer = Make("Citizens");
-        hud.musicTriggerContainer = Make("MusicTriggers");
+        // The final stage: a camera trigger on the way to the final pipe, and walls that close in behind.
         hud.cameraTriggers = Make("CameraTriggers");
+        GameObject camTrigger = Block("CamTrigger", hud.cameraTriggers.transform, 28, -10, "CamTrigger", true);
+        GameObject camSpot = Make("CameraPosition", camTrigger.transform);
+        camSpot.tag = "CameraPosition";
+        camSpot.transform.position = new Vector3(28, -5.6f, -14);
         hud.cameraTriggers.SetActive(false);
         hud.finalColliders = Make("FinalColliders");
+        for (int x = 27; x <= 29; x++) Block("Wall", hud.finalColliders.transform, x, -11, "Wall");
         hud.finalColliders.SetActive(false);
         hud.finalDialogue = Make("FinalDialogue");
         hud.finalDialogue.SetActive(false);
@@ -358,13 +393,13 @@ public static partial class Scenes
 
         Transform final = Make("Final").transform;
         Transform finalPipes = Make("FinalPipes", final).transform;
-        GameObject finalStart = Pipe(finalPipes, "S", 16, -6, One, O, R);
+        GameObject finalStart = Pipe(finalPipes, "S", 27, -6, One, O, R);
         hud.finalStartPipeOpening = finalStart.transform.GetChild(0).GetChild(1).gameObject;
-        GameObject finalPipe = Pipe(finalPipes, "P", 18, -7, One, O, L, O, R);
+        GameObject finalPipe = Pipe(finalPipes, "P", 28, -7, One, O, L, O, R);
         finalPipe.GetComponent<WaterController>().isFinalPipe = true;
         finalPipe.SetActive(false);
         hud.finalPipe = finalPipe.GetComponent<CubeController>();
-        hud.finalEndPipe = Pipe(finalPipes, "E", 19, -6, One, O, L).GetComponent<WaterController>();
+        hud.finalEndPipe = Pipe(finalPipes, "E", 29, -6, One, O, L).GetComponent<WaterController>();
         hud.dummyPipe = Make("DummyPipe", finalPipes);
         hud.dummyPipe.SetActive(false);
     }

@@ -23,6 +23,10 @@ static class GameView
             containers += group.name == "Level End" ? 1 : group.childCount;
         v.AppendLine("  player: (" + px + ", " + py + ")" + (hud.player.isInPuzzle ? "  in: " + hud.currentLevel : "")
             + "  solved: " + hud.levelsSolved + " / " + containers);
+        Camera cam = hud.camPause.enabled ? hud.camPause : hud.camMain;
+        Vector3 c = cam.transform.position;
+        v.AppendLine("  camera: " + cam.name + " at (" + c.x.ToString("0.#") + ", " + c.y.ToString("0.#") + ")"
+            + (hud.hutInterior.activeInHierarchy ? "  the hut's inside is shown" : ""));
         for (int y = py + HalfHeight; y >= py - HalfHeight; y--)
         {
             StringBuilder row = new StringBuilder("  ");

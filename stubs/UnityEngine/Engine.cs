@@ -78,7 +78,8 @@ namespace UnityEngine
                 }
             }
 
-            Physics.Step();
+            // As in Unity, physics does not step while time stands still.
+            if (Time.timeScale > 0f) Physics.Step();
 
             foreach (MonoBehaviour m in Behaviours())
                 if (m.started && m.isActiveAndEnabled && !m.destroyed) Send(m, "Update");

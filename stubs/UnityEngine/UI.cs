@@ -146,6 +146,7 @@ namespace UnityEngine.EventSystems
         GameObject selected;
 
         void OnEnable() { current = this; }
+        void OnDisable() { if (current == this) current = null; }
 
         public GameObject currentSelectedGameObject { get { return selected; } }
 
