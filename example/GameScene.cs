@@ -149,6 +149,29 @@ public static partial class Scenes
         return gate;
     }
 
+    /// <summary>
+    /// A CitizenTrigger on a trigger object: its dialogue box with the talk text and head, its
+    /// sounds, a camera spot, and its lines, each with the same head and voice.
+    /// </summary>
+    static CitizenTrigger Talk(GameObject trigger, Camera2DFollow follow, PlayerController player, Transform canvas, string box,
+        Vector3 spot, Sprite head, AudioClip voice, float pitch, params string[] lines)
+    {
+        CitizenTrigger talk = trigger.AddComponent<CitizenTrigger>();
+        talk.camFollow = follow;
+        talk.player = player;
+        Transform dialogueBox = Make(box, canvas).transform;
+        talk.talkText = Label(box + "Text", dialogueBox, "");
+        talk.talkHead = Make("TalkHead", dialogueBox, typeof(RectTransform)).AddComponent<Image>();
+        talk.talkSound = Make("TalkSound", trigger.transform).AddComponent<AudioSource>();
+        talk.submitSound = Make("SubmitSound", trigger.transform).AddComponent<AudioSource>();
+        talk.camLocation = Make("TalkSpot", trigger.transform).transform;
+        talk.camLocation.position = spot;
+        talk.dialogue = new CitizenTrigger.Conversation[lines.Length];
+        for (int i = 0; i < lines.Length; i++)
+            talk.dialogue[i] = new CitizenTrigger.Conversation { dialogue = lines[i], headSprite = head, vocalSound = voice, voicePitch = pitch };
+        return talk;
+    }
+
     static Text HudText(string name, Transform canvas, string words, bool active = true)
     {
         Text t = Label(name, canvas, words);
@@ -282,12 +305,14 @@ public static partial class Scenes
         Pipe(pipes, "S", 0, -17, One, O, R);
         Pipe(pipes, "E", 4, -17, One, O, L);
 
-        // An S whose pivot lies two rows from the row it is pushed at.
-        pipes = Level(tier2, "Level 52", "S BEND", -9, -19, -3, -13, -6);
+        // An S whose pivot lies two rows from the row it is pushed at; a piece pushed onto the
+        // filled hole then joins it to the end pipe.
+        pipes = Level(tier2, "Level 52", "S BEND", -9, -19, -2, -13, -6);
         Holes(pipes.parent, -5, -4, -15);
-        Bent(pipes, true, -6, -16, new[] { 2 * up + R, 2 * up, up + R, up + 2 * R });
-        Pipe(pipes, "S", -8, -18, One, O, R);
-        Pipe(pipes, "E", -4, -18, One, O, L);
+        Bent(pipes, true, -6, -16, new[] { 2 * up + R, 2 * up, up + R, up + 2 * R }, 2 * up + R, R, 2 * up, L);
+        Pipe(pipes, "P", -4, -16, One, O, L, O, R);
+        Pipe(pipes, "S", -7, -15, One, O, R);
+        Pipe(pipes, "E", -3, -15, One, O, L);
 
         // A standing L tips over onto the board.
         pipes = Level(tier2, "Level 51", "STANDING", 8, -10, 12, -5, 10, true);
@@ -295,39 +320,44 @@ public static partial class Scenes
         Pipe(pipes, "S", 9, -8, One, O, R);
         Pipe(pipes, "E", 10, -6, One, O, down);
 
-        // A standing L whose landing is a wall only leans, and an L too long to tip.
-        pipes = Level(tier2, "Level 53", "LEANING", 0, -10, 6, -4, 2, true);
+        // A standing L whose landing is a wall only leans; an L too long to tip leans and slides
+        // into place.
+        pipes = Level(tier2, "Level 53", "LEANING", 0, -10, 7, -4, 2, true);
         Bent(pipes, false, 2, -9, new[] { O, back, R });
         Block("Hedge", pipes.parent.Find("Walls"), 2, -7, "Wall");
         Holes(pipes.parent, 4, 5, -6);
         Holes(pipes.parent, 4, 4, -7);
-        Bent(pipes, false, 4, -8, new[] { O, up, 2 * up, 2 * up + R });
-        Pipe(pipes, "S", 1, -6, One, O, R);
-        Pipe(pipes, "E", 3, -6, One, O, L);
+        Bent(pipes, false, 4, -8, new[] { O, up, 2 * up, 2 * up + R }, 2 * up, L, 2 * up + R, R);
+        Pipe(pipes, "S", 3, -5, One, O, R);
+        Pipe(pipes, "E", 6, -5, One, O, L);
 
-        // A raised piece: carried by the piece under it, or left to fall on the player.
-        pipes = Level(tier2, "Level 50", "FALLING", -8, -10, -4, -5, -6, true);
+        // A raised piece: left to fall on the player, or carried by the piece under it.
+        pipes = Level(tier2, "Level 50", "FALLING", -9, -10, -3, -5, -6, true);
         Pipe(pipes, "P", -6, -8, One);
         Pipe(pipes, "P", -6, -9, new[] { back, up + back });
         HighWall(pipes.parent, -6, -7);
-        Pipe(pipes, "P", -5, -8, One);
+        Pipe(pipes, "P", -5, -8, One, O, L, O, R);
         Pipe(pipes, "P", -5, -9, new[] { up + back });
-        Pipe(pipes, "S", -7, -6, One, O, R);
-        Pipe(pipes, "E", -5, -6, One, O, L);
+        Pipe(pipes, "S", -6, -6, One, O, R);
+        Pipe(pipes, "E", -4, -6, One, O, L);
 
         // Magnetic pieces whose openings meet move, hold and fall together.
-        pipes = Level(tier2, "Level 55", "MAGNETS", -16, -10, -10, -5, -13, true);
-        Holes(pipes.parent, -13, -12, -7);
-        Magnetic(Pipe(pipes, "P", -13, -8, One, O, R));
-        Magnetic(Pipe(pipes, "P", -12, -8, One, O, L));
-        Magnetic(Pipe(pipes, "P", -15, -8, One, O, R));
-        Magnetic(Pipe(pipes, "P", -14, -8, One, O, L));
-        Block("Wall", pipes.parent.Find("Walls"), -14, -7, "Wall");
-        Pipe(pipes, "S", -15, -6, One, O, R);
+        pipes = Level(tier2, "Level 55", "MAGNETS", -18, -10, -10, -4, -13, true);
+        Holes(pipes.parent, -13, -12, -5);
+        Magnetic(Pipe(pipes, "P", -13, -8, One, O, L, O, R));
+        Magnetic(Pipe(pipes, "P", -12, -8, One, O, L, O, R));
+        Magnetic(Pipe(pipes, "P", -16, -8, One, O, R));
+        Magnetic(Pipe(pipes, "P", -15, -8, One, O, L));
+        Block("Wall", pipes.parent.Find("Walls"), -15, -7, "Wall");
+        Pipe(pipes, "S", -14, -6, One, O, R);
         Pipe(pipes, "E", -11, -6, One, O, L);
 
-        Transform levelEnd = Make("Level End", levels).transform;
-        Make("Pipes", levelEnd).SetActive(false);
+        // The last puzzle, directly under Levels, behind the last gate; its pieces start on the
+        // board (in the cage), so the end song starts as the player comes in.
+        pipes = Level(levels, "Level End", "HOME", -38, 30, -34, 34, -36, true);
+        Pipe(pipes, "P", -36, 31, One, O, L, O, R);
+        Pipe(pipes, "S", -37, 32, One, O, R);
+        Pipe(pipes, "E", -35, 32, One, O, L);
 
         GameObject boni = Make("Boni");
         hud.levelsBoniParent = Make("BoniLevels", boni.transform);
@@ -338,20 +368,22 @@ public static partial class Scenes
         hud.Gates3 = Gate("Gates 3", 64, 36);
         hud.Gates4 = Gate("Gates 4", 36, 55);
         hud.Gates5 = Gate("Gates 5", -2, 28);
-        hud.GateLastLevel = Gate("Gate End", -36, 29);
+        hud.GateLastLevel = Gate("Gate End", -36, 27);
         hud.ghostUncle = Make("GhostUncle");
         hud.ghostUncle.SetActive(false);
         hud.uncleGhost = hud.ghostUncle.transform;
 
-        // The uncle's house and the ending's parts, used by the ending.
-        hud.uncle = Make("Uncle").AddComponent<SpriteRenderer>();
+        // The uncle's house: a hut with a wooden floor and a door at the bottom; the uncle
+        // sleeps inside.
+        Transform hut = Make("UncleHouse").transform;
+        hud.uncle = Make("Uncle", hut).AddComponent<SpriteRenderer>();
+        hud.uncle.transform.position = new Vector3(22, -4, 0);
         hud.uncleSprite1 = new Sprite { name = "uncle 1" };
         hud.uncleSprite2 = new Sprite { name = "uncle 2" };
-        hud.uncleSprite3 = new Sprite { name = "uncle 3" };
+        hud.uncleSprite3 = new Sprite { name = "uncle asleep" };
         hud.uncleSprite4 = new Sprite { name = "uncle 4" };
+        hud.uncle.sprite = hud.uncleSprite3;
         hud.uncleSleepParticles = Make("SleepParticles", hud.uncle.transform);
-        // The uncle's house: a hut with a wooden floor and a door at the bottom.
-        Transform hut = Make("UncleHouse").transform;
         WallEdge(hut, 18, -8, 24, -2, 21, -8);
         Transform hutTrigger = Make("HutTrigger", hut).transform;
         Block("TriggerEnter", hutTrigger, 21, -7, "TriggerEnter", true);
@@ -375,7 +407,24 @@ public static partial class Scenes
         edge.AddComponent<OutOfBounds>();
         hud.outsideUncleHouse = Make("OutsideUncleHouse").transform;
         hud.outsideUncleHouse.position = new Vector3(21, -9, 0);
+
+        // Townspeople: one who shows from one solved puzzle until three, one to talk to.
         hud.citizenContainer = Make("Citizens");
+        CitizenPerson ann = Make("Ann", hud.citizenContainer.transform).AddComponent<CitizenPerson>();
+        ann.transform.position = new Vector3(16, -9, 0);
+        ann.spriteRenderer = Block("sprite", ann.transform, 16, -9, "Wall").AddComponent<SpriteRenderer>();
+        ann.facingForwardSad = new Sprite { name = "ann forward sad" };
+        ann.facingForwardHappy = new Sprite { name = "ann forward happy" };
+        ann.facingSideSad = new Sprite { name = "ann side sad" };
+        ann.spriteRenderer.sprite = ann.facingForwardSad;
+        ann.player = playerObject.transform;
+        ann.enableNum = 1;
+        ann.disableNum = 3;
+        Transform bob = Block("Bob", hud.citizenContainer.transform, 15, -6, "Wall").transform;
+        Make("sprite", bob).AddComponent<SpriteRenderer>();
+        Talk(Block("TalkTrigger", bob, 15, -6, "Untagged", true), follow, player, canvas, "BobDialogue", new Vector3(15, -4.6f, -14),
+            new Sprite { name = "bob" }, Clip("bob voice"), 1.2f, "Hello there!", "The pipes have been dry since your uncle fell asleep.", "Fix them, will you?");
+        bob.Find("TalkTrigger").GetComponent<BoxCollider>().size = new Vector3(3, 3, 1);
         // The final stage: a camera trigger on the way to the final pipe, and walls that close in behind.
         hud.cameraTriggers = Make("CameraTriggers");
         GameObject camTrigger = Block("CamTrigger", hud.cameraTriggers.transform, 28, -10, "CamTrigger", true);
@@ -386,10 +435,13 @@ public static partial class Scenes
         hud.finalColliders = Make("FinalColliders");
         for (int x = 27; x <= 29; x++) Block("Wall", hud.finalColliders.transform, x, -11, "Wall");
         hud.finalColliders.SetActive(false);
-        hud.finalDialogue = Make("FinalDialogue");
-        hud.finalDialogue.SetActive(false);
-        hud.dialogueBox = Make("DialogueBox", canvas);
+        // The final dialogue, where the ending puts the player; its box is the HUD's dialogue box.
+        hud.finalDialogue = Block("FinalDialogue", hut, 22, -7, "Untagged", true);
+        CitizenTrigger uncleTalk = Talk(hud.finalDialogue, follow, player, canvas, "DialogueBox", new Vector3(22, -5.6f, -14),
+            new Sprite { name = "uncle" }, Clip("uncle voice"), 0.8f, "...Is that you?", "The water runs again. Thank you.");
+        hud.dialogueBox = uncleTalk.talkText.transform.parent.gameObject;
         hud.dialogueBox.SetActive(false);
+        hud.finalDialogue.SetActive(false);
 
         Transform final = Make("Final").transform;
         Transform finalPipes = Make("FinalPipes", final).transform;
@@ -401,6 +453,8 @@ public static partial class Scenes
         hud.finalPipe = finalPipe.GetComponent<CubeController>();
         hud.finalEndPipe = Pipe(finalPipes, "E", 29, -6, One, O, L).GetComponent<WaterController>();
         hud.dummyPipe = Make("DummyPipe", finalPipes);
+        hud.dummyPipe.transform.position = new Vector3(28, -7, 0);
+        hud.dummyPipe.AddComponent<MeshRenderer>();
         hud.dummyPipe.SetActive(false);
     }
 }

@@ -101,15 +101,17 @@ public class PieceRuleTests
     {
         Enter(-13, true);
         GameObject a = PipeAt("Level 55", -13, -8), b = PipeAt("Level 55", -12, -8);
-        GameObject c = PipeAt("Level 55", -15, -8), d = PipeAt("Level 55", -14, -8);
+        GameObject c = PipeAt("Level 55", -16, -8), d = PipeAt("Level 55", -15, -8);
         Walk("U U");
-        Assert.Equal(new Vector3(-13, -7, 1), a.transform.position);
-        Assert.Equal(new Vector3(-12, -7, 1), b.transform.position);
+        Assert.Equal(new Vector3(-12, -7, 0), b.transform.position);
+        Walk("U U");
+        Assert.Equal(new Vector3(-13, -5, 1), a.transform.position);
+        Assert.Equal(new Vector3(-12, -5, 1), b.transform.position);
 
-        Walk("D L L U");
-        Assert.Equal(new Vector3(-15, -9, 0), PlayerAt);
-        Assert.Equal(new Vector3(-15, -8, 0), c.transform.position);
-        Assert.Equal(new Vector3(-14, -8, 0), d.transform.position);
+        Walk("D3 L3 U");
+        Assert.Equal(new Vector3(-16, -9, 0), PlayerAt);
+        Assert.Equal(new Vector3(-16, -8, 0), c.transform.position);
+        Assert.Equal(new Vector3(-15, -8, 0), d.transform.position);
     }
 
     [Fact]

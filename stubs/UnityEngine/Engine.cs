@@ -27,6 +27,8 @@ namespace UnityEngine
         internal static AsyncOperation pendingAsync;
         internal static string sceneName = "";
         internal static int frame;
+        /// <summary>Bumped by every change that can move, add or remove a collider.</summary>
+        internal static int version;
         internal static double time;
         static bool building;
 
@@ -65,6 +67,7 @@ namespace UnityEngine
         public static void Frame()
         {
             frame++;
+            version++;
             Time.deltaTime = FrameTime * Time.timeScale;
             time += Time.deltaTime;
             Input.NextFrame();
@@ -212,6 +215,7 @@ namespace UnityEngine
             if (m != null) m.StopAllCoroutines();
             c.destroyed = true;
             c.gameObject.components.Remove(c);
+            version++;
         }
 
         static void MarkDestroyed(GameObject go)
@@ -224,6 +228,7 @@ namespace UnityEngine
             }
             go.destroyed = true;
             objects.Remove(go);
+            version++;
             foreach (Transform t in go.transform.children) MarkDestroyed(t.gameObject);
         }
 

@@ -11,6 +11,9 @@ namespace UnityEngine
         string nameValue = "";
         public virtual string name { get { return nameValue; } set { nameValue = value; } }
         internal bool destroyed;
+        static int lastId;
+        /// <summary>Creation order, for a stable order of pairs.</summary>
+        internal readonly int id = ++lastId;
 
         /// <summary>Unity's truth test: false for a missing or destroyed object.</summary>
         public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
@@ -70,6 +73,7 @@ namespace UnityEngine
             bool was = activeInHierarchy;
             if (!value && was) Engine.Deactivate(this);
             activeSelfValue = value;
+            Engine.version++;
             if (value && activeInHierarchy) Engine.Activate(this);
         }
 
@@ -80,6 +84,7 @@ namespace UnityEngine
             c.gameObject = this;
             Serializer.FillDefaults(c);
             components.Add(c);
+            Engine.version++;
             Engine.Added(c);
             return c;
         }

@@ -9,7 +9,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         bool enabledValue = true;
-        public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
+        public bool enabled { get { return enabledValue; } set { enabledValue = value; Engine.version++; } }
         public bool isTrigger;
 
         /// <summary>The Rigidbody on this object or the nearest parent that has one.</summary>
@@ -98,30 +98,36 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~4;
         static readonly HashSet<Tuple<Collider, Collider>> touching = new HashSet<Tuple<Collider, Collider>>();
 
-        internal static void Reset() { touching.Clear(); }
+        internal static void Reset() { touching.Clear(); cache = null; }
 
-        static List<BoxCollider> Live()
+        static List<Box> cache;
+        static int cacheVersion = -1;
+
+        /// <summary>The live colliders' world boxes, worked out again only after something moved or changed.</summary>
+        static List<Box> Live()
         {
-            List<BoxCollider> list = new List<BoxCollider>();
+            if (cache != null && cacheVersion == Engine.version) return cache;
+            cache = new List<Box>();
             foreach (GameObject go in Engine.objects)
                 if (go.activeInHierarchy)
                     foreach (Component c in go.components)
-                        if (c is BoxCollider && ((BoxCollider)c).Live) list.Add((BoxCollider)c);
-            return list;
+                        if (c is BoxCollider && ((BoxCollider)c).Live) cache.Add(new Box((BoxCollider)c));
+            cacheVersion = Engine.version;
+            return cache;
         }
 
         /// <summary>Every live collider the sphere touches, triggers included.</summary>
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0)
         {
             List<Collider> hits = new List<Collider>();
-            foreach (BoxCollider b in Live())
+            foreach (Box b in Live())
             {
-                if (((1 << b.gameObject.layer) & layerMask) == 0) continue;
-                Vector3 c; Vector3[] axes; float[] half;
-                b.World(out c, out axes, out half);
-                Vector3 d = position - c, closest = c;
-                for (int i = 0; i < 3; i++) closest += axes[i] * Mathf.Clamp(Vector3.Dot(d, axes[i]), -half[i], half[i]);
-                if ((position - closest).sqrMagnitude <= radius * radius) hits.Add(b);
+                if (position.x + radius < b.min.x || position.x - radius > b.max.x || position.y + radius < b.min.y || position.y - radius > b.max.y
+                    || position.z + radius < b.min.z || position.z - radius > b.max.z) continue;
+                if (((1 << b.col.gameObject.layer) & layerMask) == 0) continue;
+                Vector3 d = position - b.c, closest = b.c;
+                for (int i = 0; i < 3; i++) closest += b.axes[i] * Mathf.Clamp(Vector3.Dot(d, b.axes[i]), -b.half[i], b.half[i]);
+                if ((position - closest).sqrMagnitude <= radius * radius) hits.Add(b.col);
             }
             return hits.ToArray();
         }
@@ -137,11 +143,10 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             Vector3 dir = direction.normalized;
             float best = float.MaxValue;
-            foreach (BoxCollider b in Live())
+            foreach (Box box in Live())
             {
-                if (((1 << b.gameObject.layer) & layerMask) == 0) continue;
-                Vector3 c; Vector3[] axes; float[] half;
-                b.World(out c, out axes, out half);
+                if (((1 << box.col.gameObject.layer) & layerMask) == 0) continue;
+                Vector3 c = box.c; Vector3[] axes = box.axes; float[] half = box.half;
                 float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
                 bool miss = false;
                 for (int i = 0; i < 3 && !miss; i++)
@@ -161,7 +166,7 @@ namespace UnityEngine
                 // Entering at tmin >= 0; a box around the origin (tmin < 0) is not hit from inside.
                 if (miss || tmin < 0f || tmin > maxDistance || tmin >= best) continue;
                 best = tmin;
-                hitInfo.collider = b;
+                hitInfo.collider = box.col;
                 hitInfo.distance = tmin;
                 hitInfo.point = origin + dir * tmin;
             }
@@ -218,14 +223,16 @@ namespace UnityEngine
                 Rigidbody r = go.activeInHierarchy ? go.GetComponent<Rigidbody>() : null;
                 if (r != null) r.Integrate();
             }
-            List<Box> boxes = Live().ConvertAll(b => new Box(b));
+            List<Box> boxes = new List<Box>(Live());
+            // Sweep along x: only boxes whose x ranges meet are compared.
+            boxes.Sort((a, b) => a.min.x.CompareTo(b.min.x));
             HashSet<Tuple<Collider, Collider>> now = new HashSet<Tuple<Collider, Collider>>();
             for (int i = 0; i < boxes.Count; i++)
-                for (int j = i + 1; j < boxes.Count; j++)
+                for (int j = i + 1; j < boxes.Count && boxes[j].min.x < boxes[i].max.x; j++)
                 {
                     Box a = boxes[i], b = boxes[j];
                     if (a.body == b.body) continue;
-                    if (Overlap(a, b)) now.Add(Tuple.Create<Collider, Collider>(a.col, b.col));
+                    if (Overlap(a, b)) now.Add(a.col.id < b.col.id ? Tuple.Create<Collider, Collider>(a.col, b.col) : Tuple.Create<Collider, Collider>(b.col, a.col));
                 }
             foreach (var pair in now) if (!touching.Contains(pair)) Message(pair, "Enter");
             foreach (var pair in touching) if (!now.Contains(pair)) Message(pair, "Exit");

@@ -6,9 +6,12 @@ namespace UnityEngine
 {
     public class Transform : Component, IEnumerable
     {
-        public Vector3 localPosition;
-        public Quaternion localRotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
+        Vector3 localPositionValue;
+        Quaternion localRotationValue = Quaternion.identity;
+        Vector3 localScaleValue = Vector3.one;
+        public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; Engine.version++; } }
+        public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; Engine.version++; } }
+        public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; Engine.version++; } }
         Transform parentValue;
         internal readonly List<Transform> children = new List<Transform>();
 
@@ -22,6 +25,7 @@ namespace UnityEngine
             if (parentValue != null) parentValue.children.Remove(this);
             parentValue = p;
             if (p != null) p.children.Add(this);
+            Engine.version++;
             if (worldPositionStays)
             {
                 position = pos;
