@@ -131,13 +131,79 @@ public static partial class Scenes
     static void HighWall(Transform level, float x, float y) { Block("HighWall", level, x, y, "Wall").transform.position = new Vector3(x, y, -1); }
 
     /// <summary>The simplest puzzle: a start pipe, an end pipe a gap apart, and a piece above the gap.</summary>
-    static Transform SmallLevel(Transform group, string name, int x0)
+    static Transform SmallLevel(Transform group, string name, int x0, int y1 = -13)
     {
-        Transform pipes = Level(group, name, "", x0, -16, x0 + 4, -13, x0 + 2);
-        Pipe(pipes, "S", x0 + 1, -15, One, O, R);
-        Pipe(pipes, "E", x0 + 3, -15, One, O, L);
-        Pipe(pipes, "P", x0 + 2, -14, One, O, L, O, R);
+        Transform pipes = Level(group, name, "", x0, y1 - 3, x0 + 4, y1, x0 + 2);
+        Pipe(pipes, "S", x0 + 1, y1 - 2, One, O, R);
+        Pipe(pipes, "E", x0 + 3, y1 - 2, One, O, L);
+        Pipe(pipes, "P", x0 + 2, y1 - 1, One, O, L, O, R);
         return pipes;
+    }
+
+    /// <summary>A bonus puzzle: a small level whose way in also has a LevelTriggerSet3 to touch.</summary>
+    static void BonusLevel(Transform group, string name, int x0, int y1)
+    {
+        Transform trigger = SmallLevel(group, name, x0, y1).parent.Find("LevelTrigger");
+        GameObject touch = Block("Set3Touch", trigger, x0 + 2, y1 + 1, "Untagged");
+        touch.layer = TriggerLayer;
+        touch.AddComponent<LevelTriggerSet3>();
+    }
+
+    /// <summary>
+    /// The bonus island far west of the town: eight bonus puzzles, the wall and the edge that
+    /// keep the player off the sea, and the ship to the south, which rises with eight solved and
+    /// holds two more puzzles behind a gate and the cabin.
+    /// </summary>
+    static void Island(Transform canvas)
+    {
+        Transform boni = Make("Boni").transform;
+        hud.levelsBoniParent = Make("BoniLevels", boni);
+        for (int k = 0; k < 8; k++) BonusLevel(hud.levelsBoniParent.transform, "Bonus " + (k + 1), -91 - 6 * k, -13);
+        Block("Cube (2)", Make("Colliders", boni).transform, -108, -20, "Wall").GetComponent<BoxCollider>().size = new Vector3(57, 1, 1);
+        Transform aesthetic = Make("Aesthetic", boni).transform;
+        Make("Rocks", aesthetic);
+        Make("Palms", aesthetic);
+        GameObject sea = Block("OutOfBounds (10)", GameObject.Find("OutOfBounds").transform, -108, -21, "Untagged", true);
+        sea.GetComponent<BoxCollider>().size = new Vector3(57, 1, 1);
+        sea.AddComponent<OutOfBounds>();
+        Transform garbage = Make("AestheticGarbage").transform;
+        Make("Boat", garbage).transform.position = new Vector3(-80, -24, 0);
+        Make("Waterfall", garbage);
+        Make("Aesthetic-WaterAlt", garbage);
+        GameObject islanders = Make("IslandCitizens");
+        Make("Islander", islanders.transform).AddComponent<SpriteRenderer>().transform.position = new Vector3(-100, -9, 0);
+
+        // The ship: its first child holds LevelSet3, whose own first child holds the ship's puzzles.
+        Transform ship = Make("Ship").transform;
+        GameObject child = Make("LevelSet3Child", ship, typeof(Animator));
+        child.GetComponent<Animator>().enabled = false;
+        LevelSet3 set3 = child.AddComponent<LevelSet3>();
+        Transform shipLevels = Make("ShipLevels", child.transform).transform;
+        BonusLevel(shipLevels, "Bonus 9", -99, -26);
+        BonusLevel(shipLevels, "Bonus 10", -89, -26);
+        WallEdge(Make("Hull", child.transform).transform, -100, -36, -84, -22, -92, -22);
+        set3.gate = Make("Gate", child.transform);
+        for (int y = -35; y <= -23; y++) Block("Wall", set3.gate.transform, -91, y, "Wall");
+        set3.bridge = Make("Bridge", child.transform);
+        set3.bridge.transform.position = new Vector3(-92, -21, 0);
+        set3.bridge.AddComponent<MeshRenderer>();
+        Transform triggers = Make("Triggers", child.transform).transform;
+        Block("Cabin", triggers, -86, -33, "Untagged").AddComponent<LevelSet3EndTrigger>();
+        set3.cabinCamTarget = Make("CabinCamSpot", triggers).transform;
+        set3.cabinCamTarget.position = new Vector3(-86, -31.6f, -14);
+        set3.camTarget = Make("ShipCamTarget", triggers).transform;
+        set3.camTarget.position = new Vector3(-92, -30, -100);
+        set3.humSource = Make("Hum", triggers).AddComponent<AudioSource>();
+        set3.brakeSource = Make("Brake", triggers).AddComponent<AudioSource>();
+        set3.waterEmergeSource = Make("WaterEmerge", triggers).AddComponent<AudioSource>();
+        set3.steamSource = Make("Steam", triggers).AddComponent<AudioSource>();
+        set3.citizens = islanders;
+        set3.endCanvas = Make("ShipEndCanvas", canvas).transform;
+        Label("EndText1", set3.endCanvas, "AND SO THE WATER RAN AGAIN");
+        Label("EndText2", set3.endCanvas, "THE END");
+        set3.worldMapImage = Make("WorldMap", canvas, typeof(RectTransform)).transform;
+        set3.worldMapImage.gameObject.AddComponent<Image>();
+        set3.worldMapImage.gameObject.SetActive(false);
     }
 
     /// <summary>A row of pieces that make a gate, blocking like walls.</summary>
@@ -359,9 +425,6 @@ public static partial class Scenes
         Pipe(pipes, "S", -37, 32, One, O, R);
         Pipe(pipes, "E", -35, 32, One, O, L);
 
-        GameObject boni = Make("Boni");
-        hud.levelsBoniParent = Make("BoniLevels", boni.transform);
-        Make("Pipes", Make("Bonus 1", hud.levelsBoniParent.transform).transform).SetActive(false);
 
         hud.Gates1 = Gate("Gates 1", 35, 14);
         hud.Gates2 = Gate("Gates 2", 45, 22);
@@ -405,6 +468,7 @@ public static partial class Scenes
         GameObject edge = Block("OutOfBounds (1)", bounds, 5, -21, "Untagged", true);
         edge.GetComponent<BoxCollider>().size = new Vector3(60, 1, 1);
         edge.AddComponent<OutOfBounds>();
+        Island(canvas);
         hud.outsideUncleHouse = Make("OutsideUncleHouse").transform;
         hud.outsideUncleHouse.position = new Vector3(21, -9, 0);
 

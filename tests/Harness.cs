@@ -30,6 +30,8 @@ static class Harness
     public static void Run(params string[] commands)
     {
         foreach (string c in commands) Program.Run(c);
+        // A script's exception fails the test, where Unity would only log it.
+        if (Engine.exceptions.Count > 0) throw new Exception("script error", Engine.exceptions[0]);
     }
 
     public static GameObject Find(string name) { return GameObject.Find(name); }
