@@ -140,6 +140,40 @@ public static partial class Scenes
         return pipes;
     }
 
+    /// <summary>
+    /// The time of day and its ambient sound, a butterfly and a turning windmill near the start
+    /// point, and a wheel that rolls with the Up and Down keys.
+    /// </summary>
+    static void AroundTheWorld()
+    {
+        DayNight day = Make("DayNight").AddComponent<DayNight>();
+        AmbientNoise ambient = Make("AmbientNoise", null, typeof(AudioSource)).AddComponent<AmbientNoise>();
+        ambient.dayNightScript = day;
+        ambient.dayNoise = Clip("birds");
+        ambient.nightNoise = Clip("crickets");
+        AudioSource ambience = ambient.GetComponent<AudioSource>();
+        ambience.clip = ambient.dayNoise;
+        ambience.loop = true;
+        ambience.Play();
+
+        GameObject butterfly = Make("Butterfly");
+        butterfly.transform.position = new Vector3(13, -9, 0);
+        Butterfly wings = butterfly.AddComponent<Butterfly>();
+        wings.butterfly1 = new Sprite { name = "butterfly 1" };
+        wings.butterfly2 = new Sprite { name = "butterfly 2" };
+        butterfly.AddComponent<SpriteRenderer>().sprite = wings.butterfly1;
+
+        GameObject windmill = Make("Windmill");
+        windmill.transform.position = new Vector3(14, -4, 0);
+        windmill.AddComponent<RotateRepeatedly>();
+
+        GameObject wheel = Make("Wheel", null, typeof(Rigidbody));
+        wheel.transform.position = new Vector3(16, -3, 0);
+        ExampleWheelController roll = wheel.AddComponent<ExampleWheelController>();
+        roll.acceleration = 50f;
+        roll.motionVectorRenderer = Make("Dust", wheel.transform).AddComponent<MeshRenderer>();
+    }
+
     /// <summary>A bonus puzzle: a small level whose way in also has a LevelTriggerSet3 to touch.</summary>
     static void BonusLevel(Transform group, string name, int x0, int y1)
     {
@@ -167,7 +201,9 @@ public static partial class Scenes
         sea.GetComponent<BoxCollider>().size = new Vector3(57, 1, 1);
         sea.AddComponent<OutOfBounds>();
         Transform garbage = Make("AestheticGarbage").transform;
-        Make("Boat", garbage).transform.position = new Vector3(-80, -24, 0);
+        GameObject boat = Make("Boat", garbage);
+        boat.transform.position = new Vector3(-78, -17, 0);
+        boat.AddComponent<BobBoat>().boatMesh = Make("BoatMesh", boat.transform).AddComponent<MeshRenderer>();
         Make("Waterfall", garbage);
         Make("Aesthetic-WaterAlt", garbage);
         GameObject islanders = Make("IslandCitizens");
@@ -469,6 +505,7 @@ public static partial class Scenes
         edge.GetComponent<BoxCollider>().size = new Vector3(60, 1, 1);
         edge.AddComponent<OutOfBounds>();
         Island(canvas);
+        AroundTheWorld();
         hud.outsideUncleHouse = Make("OutsideUncleHouse").transform;
         hud.outsideUncleHouse.position = new Vector3(21, -9, 0);
 

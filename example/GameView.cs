@@ -4,7 +4,8 @@ using Sokoban;
 
 /// <summary>
 /// The game's part of the view: the player's cell, the level the player is in, the solved count,
-/// and a map of the cells around the player, top row first:
+/// the camera, what is heard, what moves around, and a map of the cells around the player, top
+/// row first:
 ///   @ player   # wall or gate   o open hole   _ filled hole   : level entrance   . floor
 ///   S start pipe   E/e end pipe with/without water   P/p piece with/without water
 ///   W/w a solved puzzle's fixed pipe with/without water   ^ a piece raised above the board
@@ -27,6 +28,9 @@ static class GameView
         Vector3 c = cam.transform.position;
         v.AppendLine("  camera: " + cam.name + " at (" + c.x.ToString("0.#") + ", " + c.y.ToString("0.#") + ")"
             + (hud.hutInterior.activeInHierarchy ? "  the hut's inside is shown" : ""));
+        AudioSource music = GameObject.Find("Music").GetComponent<AudioSource>(), ambience = GameObject.Find("AmbientNoise").GetComponent<AudioSource>();
+        v.AppendLine("  heard: music " + Sound(music) + ", ambience " + Sound(ambience) + (AudioListener.volume == 0 ? " (muted)" : ""));
+        v.AppendLine("  around: " + Around());
         for (int y = py + HalfHeight; y >= py - HalfHeight; y--)
         {
             StringBuilder row = new StringBuilder("  ");
@@ -34,6 +38,25 @@ static class GameView
             v.AppendLine(row.ToString());
         }
         return v.ToString();
+    }
+
+    static string Sound(AudioSource a)
+    {
+        return (a.clip == null ? "none" : a.clip.name) + " at " + a.volume.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The butterfly and the boat while in view, the windmill's angle, the wheel's spin and its dust.</summary>
+    static string Around()
+    {
+        System.Collections.Generic.List<string> seen = new System.Collections.Generic.List<string>();
+        SpriteRenderer butterfly = GameObject.Find("Butterfly").GetComponent<SpriteRenderer>();
+        if (butterfly.isVisible) seen.Add("the butterfly (" + butterfly.sprite.name + ")");
+        GameObject boat = GameObject.Find("Boat");
+        if (boat != null && boat.GetComponent<BobBoat>().boatMesh.isVisible) seen.Add("the boat bobbing at z " + boat.transform.position.z.ToString("0.00"));
+        seen.Add("the windmill at " + GameObject.Find("Windmill").transform.eulerAngles.z.ToString("0") + " degrees");
+        Rigidbody wheel = GameObject.Find("Wheel").GetComponent<Rigidbody>();
+        seen.Add("the wheel spinning at " + wheel.angularVelocity.x.ToString("0.#") + " with dust " + GameObject.Find("Dust").GetComponent<MeshRenderer>().material.GetFloat("_MotionAmount").ToString("0.00"));
+        return string.Join(", ", seen);
     }
 
     static char Cell(int x, int y)

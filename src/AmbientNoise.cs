@@ -21,7 +21,7 @@ public class AmbientNoise : MonoBehaviour
     void Update()
     {
         // startedTransition blocks a new fade until the running one has finished.
-        if(!startedTransition && dayNightScript.percentageOfDay > 0 && audioSource.clip != dayNoise)
+        if(!startedTransition && dayNightScript.percentageOfDay > 0 && dayNightScript.percentageOfDay <= .8f && audioSource.clip != dayNoise)
         {
             startedTransition = true;
             StartCoroutine(TransitionNoise(dayNoise));

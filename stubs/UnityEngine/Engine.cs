@@ -67,7 +67,6 @@ namespace UnityEngine
         public static void Frame()
         {
             frame++;
-            version++;
             Time.deltaTime = FrameTime * Time.timeScale;
             time += Time.deltaTime;
             Input.NextFrame();

@@ -31,18 +31,9 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
-        public Vector3 size = Vector3.one;
-
-        /// <summary>The box in the world: its centre, three unit axes and half extents.</summary>
-        internal void World(out Vector3 c, out Vector3[] axes, out float[] half)
-        {
-            c = transform.TransformPoint(center);
-            Quaternion r = transform.rotation;
-            Vector3 s = transform.lossyScale;
-            axes = new[] { r * Vector3.right, r * Vector3.up, r * Vector3.forward };
-            half = new[] { Math.Abs(s.x * size.x) / 2f, Math.Abs(s.y * size.y) / 2f, Math.Abs(s.z * size.z) / 2f };
-        }
+        Vector3 centerValue, sizeValue = Vector3.one;
+        public Vector3 center { get { return centerValue; } set { centerValue = value; Engine.version++; } }
+        public Vector3 size { get { return sizeValue; } set { sizeValue = value; Engine.version++; } }
     }
 
     public class Rigidbody : Component
@@ -98,10 +89,10 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~4;
         static readonly HashSet<Tuple<Collider, Collider>> touching = new HashSet<Tuple<Collider, Collider>>();
 
-        internal static void Reset() { touching.Clear(); cache = null; }
+        internal static void Reset() { touching.Clear(); cache = null; stepVersion = -1; }
 
         static List<Box> cache;
-        static int cacheVersion = -1;
+        static int cacheVersion = -1, stepVersion = -1;
 
         /// <summary>The live colliders' world boxes, worked out again only after something moved or changed.</summary>
         static List<Box> Live()
@@ -109,11 +100,26 @@ namespace UnityEngine
             if (cache != null && cacheVersion == Engine.version) return cache;
             cache = new List<Box>();
             foreach (GameObject go in Engine.objects)
-                if (go.activeInHierarchy)
-                    foreach (Component c in go.components)
-                        if (c is BoxCollider && ((BoxCollider)c).Live) cache.Add(new Box((BoxCollider)c));
+                if (go.transform.parent == null && go.activeSelf && !go.destroyed) Walk(go.transform, null, Vector3.zero, Quaternion.identity, Vector3.one);
             cacheVersion = Engine.version;
             return cache;
+        }
+
+        /// <summary>Down the active hierarchy, carrying each object's world pose and nearest rigidbody.</summary>
+        static void Walk(Transform t, Rigidbody body, Vector3 parentPos, Quaternion parentRot, Vector3 parentScale)
+        {
+            Vector3 pos = parentPos + parentRot * Vector3.Scale(parentScale, t.localPosition);
+            Quaternion rot = parentRot * t.localRotation;
+            Vector3 scale = Vector3.Scale(parentScale, t.localScale);
+            Rigidbody own = t.GetComponent<Rigidbody>();
+            if (own != null) body = own;
+            foreach (Component c in t.gameObject.components)
+            {
+                BoxCollider b = c as BoxCollider;
+                if (b != null && b.enabled && !b.destroyed) cache.Add(new Box(b, body, pos, rot, scale));
+            }
+            foreach (Transform child in t.children)
+                if (child.gameObject.activeSelf) Walk(child, body, pos, rot, scale);
         }
 
         /// <summary>Every live collider the sphere touches, triggers included.</summary>
@@ -177,11 +183,13 @@ namespace UnityEngine
         class Box
         {
             public BoxCollider col; public Rigidbody body; public Vector3 c; public Vector3[] axes; public float[] half; public Vector3 min, max;
-            public Box(BoxCollider b)
+            public Box(BoxCollider b, Rigidbody rb, Vector3 pos, Quaternion rot, Vector3 scale)
             {
                 col = b;
-                body = b.attachedRigidbody;
-                b.World(out c, out axes, out half);
+                body = rb;
+                c = pos + rot * Vector3.Scale(scale, b.center);
+                axes = new[] { rot * Vector3.right, rot * Vector3.up, rot * Vector3.forward };
+                half = new[] { Math.Abs(scale.x * b.size.x) / 2f, Math.Abs(scale.y * b.size.y) / 2f, Math.Abs(scale.z * b.size.z) / 2f };
                 Vector3 e = Vector3.zero;
                 for (int i = 0; i < 3; i++)
                     e += new Vector3(Math.Abs(axes[i].x), Math.Abs(axes[i].y), Math.Abs(axes[i].z)) * half[i];
@@ -223,6 +231,9 @@ namespace UnityEngine
                 Rigidbody r = go.activeInHierarchy ? go.GetComponent<Rigidbody>() : null;
                 if (r != null) r.Integrate();
             }
+            // Nothing with a collider moved or changed since the last step: the contacts stand.
+            if (stepVersion == Engine.version) return;
+            stepVersion = Engine.version;
             List<Box> boxes = new List<Box>(Live());
             // Sweep along x: only boxes whose x ranges meet are compared.
             boxes.Sort((a, b) => a.min.x.CompareTo(b.min.x));

@@ -9,9 +9,20 @@ namespace UnityEngine
         Vector3 localPositionValue;
         Quaternion localRotationValue = Quaternion.identity;
         Vector3 localScaleValue = Vector3.one;
-        public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; Engine.version++; } }
-        public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; Engine.version++; } }
-        public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; Engine.version++; } }
+        public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; Moved(); } }
+        public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; Moved(); } }
+        public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; Moved(); } }
+
+        /// <summary>A move matters to physics only where a collider is on this object or below it.</summary>
+        void Moved() { if (HasCollider()) Engine.version++; }
+
+        bool HasCollider()
+        {
+            if (gameObject == null) return false;
+            foreach (Component c in gameObject.components) if (c is Collider) return true;
+            foreach (Transform child in children) if (child.HasCollider()) return true;
+            return false;
+        }
         Transform parentValue;
         internal readonly List<Transform> children = new List<Transform>();
 
