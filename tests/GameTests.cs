@@ -17,11 +17,7 @@ public class GameTests
     {
         Fresh();
         Launch();
-        SaveData save = Get<SaveData>("SaveData");
-        save.LoadGame(2);
-        save.SavePuzzles("Level 69");
-        save.AddPosition("PlayerPosition", new Vector3(27, -12, 0));
-        save.SavePositions();
+        SaveSlot(2, new Vector3(27, -12, 0), "Level 69");
         Run("press Return", "click StartButton");
 
         Program.Click(Find("Slot2Button"));
@@ -126,9 +122,7 @@ public class GameTests
     {
         string dir = Fresh();
         Launch();
-        SaveData save = Get<SaveData>("SaveData");
-        save.LoadGame(1);
-        foreach (string level in new[] { "Level 86", "Level 69", "Level 75", "Level 91" }) save.SavePuzzles(level);
+        SaveSlot(1, null, Levels("86", "69", "75", "91"));
         StartSlot(1);
         int told = 0;
         Hud.solvedPuzzle += () => told++;
@@ -142,6 +136,7 @@ public class GameTests
         Assert.True(Hud.ghostUncle.activeSelf);
         Assert.Equal("Player", Get<Camera2DFollow>("Main Camera").target.name);
 
+        SaveData save = Get<SaveData>("SaveData");
         save.LoadGame(1);
         Assert.Contains("Level 87", save.completedPuzzles);
         Assert.Equal(18f, save.positions["Positionpipe18.-14.0x"]);

@@ -69,16 +69,28 @@ static class Harness
         return null;
     }
 
-    /// <summary>Saves a slot through the game's SaveData, as playing would.</summary>
-    public static void SaveSlot(int slot, int puzzles, bool position = true)
+    /// <summary>
+    /// Saves a slot through the game's SaveData in the menu, as playing would: those puzzles
+    /// solved and, where given, the player's place.
+    /// </summary>
+    public static void SaveSlot(int slot, Vector3? place, params string[] puzzles)
     {
         SaveData save = Get<SaveData>("SaveData");
         save.LoadGame(slot);
-        for (int i = 0; i < puzzles; i++) save.SavePuzzles("Level " + i);
-        if (position)
+        foreach (string p in puzzles) save.SavePuzzles(p);
+        if (place != null)
         {
-            save.AddPosition("PlayerPosition", new Vector3(18, -9, 0));
+            save.AddPosition("PlayerPosition", place.Value);
             save.SavePositions();
         }
+    }
+
+    public static string[] Levels(params string[] numbers) { return Array.ConvertAll(numbers, n => "Level " + n); }
+
+    public static string[] Numbered(string prefix, int from, int count)
+    {
+        string[] names = new string[count];
+        for (int i = 0; i < count; i++) names[i] = prefix + (from + i);
+        return names;
     }
 }

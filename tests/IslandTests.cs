@@ -13,12 +13,12 @@ public class IslandTests
     {
         Fresh();
         Launch();
-        SaveData save = Get<SaveData>("SaveData");
-        save.LoadGame(1);
-        for (int i = 1; i <= n; i++) save.SavePuzzles("Bonus " + i);
-        save.AddPosition("PlayerPosition", place);
-        if (shipAppeared) save.AddPosition("ShipAppeared", Vector3.zero);
-        save.SavePositions();
+        SaveSlot(1, place, Numbered("Bonus ", 1, n));
+        if (shipAppeared)
+        {
+            Get<SaveData>("SaveData").AddPosition("ShipAppeared", Vector3.zero);
+            Get<SaveData>("SaveData").SavePositions();
+        }
         StartSlot(1);
     }
 

@@ -52,8 +52,8 @@ public class MenuTests
     {
         Fresh();
         Launch();
-        SaveSlot(2, 0);
-        SaveSlot(3, 12);
+        SaveSlot(2, new Vector3(18, -9, 0));
+        SaveSlot(3, null, Numbered("Level ", 0, 12));
         PlayerPrefs.SetInt("LastSlotPlayed", 3);
         Launch();
         Run("press Return", "click StartButton");
@@ -73,7 +73,7 @@ public class MenuTests
         string dir = Fresh();
         Launch();
         Run("press Return");
-        SaveSlot(2, 4);
+        SaveSlot(2, null, Numbered("Level ", 0, 4));
         Run("click StartButton", "click Slot2Erase");
         Assert.Null(Find("GameSlots"));
         Assert.Equal("NoButton", Selected);

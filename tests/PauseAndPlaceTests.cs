@@ -83,10 +83,7 @@ public class PauseAndPlaceTests
     {
         Fresh();
         Launch();
-        SaveData save = Get<SaveData>("SaveData");
-        save.LoadGame(1);
-        foreach (string level in new[] { "87", "86", "69", "75", "91", "70", "78", "52", "51", "53", "50", "55", "End" })
-            save.SavePuzzles("Level " + level);
+        SaveSlot(1, null, Levels("87", "86", "69", "75", "91", "70", "78", "52", "51", "53", "50", "55", "End"));
         StartSlot(1);
         Walk("D R10 U2");
         Assert.Equal("CameraPosition", Get<Camera2DFollow>("Main Camera").target.name);
@@ -101,12 +98,8 @@ public class PauseAndPlaceTests
     {
         Fresh();
         Launch();
-        SaveData save = Get<SaveData>("SaveData");
-        save.LoadGame(1);
-        save.SavePuzzles("Level 87");
-        save.LoadGame(2);
-        save.SavePuzzles("Level 87");
-        save.SavePuzzles("Bonus 1");
+        SaveSlot(1, null, "Level 87");
+        SaveSlot(2, null, "Level 87", "Bonus 1");
         StartSlot(1);
         Run("press Escape");
         Assert.Equal("1 / 13", Text("CountText"));
@@ -120,10 +113,7 @@ public class PauseAndPlaceTests
     {
         Fresh();
         Launch();
-        SaveData save = Get<SaveData>("SaveData");
-        save.LoadGame(2);
-        save.AddPosition("PlayerPosition", new Vector3(-80, -11, 0));
-        save.SavePositions();
+        SaveSlot(2, new Vector3(-80, -11, 0));
         StartSlot(1);
         Walk("D D");
         Run("press Escape");

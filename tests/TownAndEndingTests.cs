@@ -12,18 +12,6 @@ public class TownAndEndingTests
 {
     static readonly string[] AllButEnd = { "87", "86", "69", "75", "91", "70", "78", "52", "51", "53", "50", "55" };
 
-    /// <summary>Saves a slot with those puzzles solved and the player's place, through SaveData.</summary>
-    static void SaveSlot(int slot, Vector3 place, params string[] puzzles)
-    {
-        SaveData save = Get<SaveData>("SaveData");
-        save.LoadGame(slot);
-        foreach (string p in puzzles) save.SavePuzzles(p);
-        save.AddPosition("PlayerPosition", place);
-        save.SavePositions();
-    }
-
-    static string[] Levels(params string[] numbers) { return Array.ConvertAll(numbers, n => "Level " + n); }
-
     static int Listeners(GameHud hud)
     {
         Delegate d = (Delegate)typeof(GameHud).GetField("solvedPuzzle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hud);

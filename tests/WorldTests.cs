@@ -56,10 +56,7 @@ public class WorldTests
 
         Fresh();
         Launch();
-        SaveData save = Get<SaveData>("SaveData");
-        save.LoadGame(1);
-        save.AddPosition("PlayerPosition", new Vector3(-80, -12, 0));
-        save.SavePositions();
+        SaveSlot(1, new Vector3(-80, -12, 0));
         StartSlot(1);
         Run("wait 1.3");
         boat = Find("Boat").transform;
@@ -78,6 +75,20 @@ public class WorldTests
         Assert.Equal((start + 90) % 360, windmill.eulerAngles.z);
         for (int i = 0; i < 18; i++) Engine.Frame();
         Assert.Equal(start, windmill.eulerAngles.z);
+    }
+
+    [Fact]
+    public void EachScenesInputManagerWakesRewiredAndTheFirstIsKept()
+    {
+        Fresh();
+        Assert.False(Rewired.ReInput.isReady);
+        Launch();
+        Assert.True(Rewired.ReInput.isReady);
+        GameObject first = Find("Rewired Input Manager");
+        Run("press Return", "click StartButton", "click Slot1Button");
+        Assert.Same(first, Find("Rewired Input Manager"));
+        Walk("L");
+        Assert.Equal(new Vector3(17, -11, 0), PlayerAt);
     }
 
     [Fact]
