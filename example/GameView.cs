@@ -29,7 +29,7 @@ static class GameView
         v.AppendLine("  camera: " + cam.name + " at (" + c.x.ToString("0.#") + ", " + c.y.ToString("0.#") + ")"
             + (hud.hutInterior.activeInHierarchy ? "  the hut's inside is shown" : ""));
         AudioSource music = GameObject.Find("Music").GetComponent<AudioSource>(), ambience = GameObject.Find("AmbientNoise").GetComponent<AudioSource>();
-        v.AppendLine("  heard: music " + Sound(music) + ", ambience " + Sound(ambience) + (AudioListener.volume == 0 ? " (muted)" : ""));
+        v.AppendLine("  heard: music " + Sound(music) + ", ambience " + Sound(ambience));
         v.AppendLine("  around: " + Around());
         for (int y = py + HalfHeight; y >= py - HalfHeight; y--)
         {

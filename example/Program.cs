@@ -186,6 +186,7 @@ public static class Program
         if (disabled.Count > 0) v.AppendLine("  disabled: " + string.Join(", ", disabled));
         if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != null)
             v.AppendLine("  selected: " + EventSystem.current.currentSelectedGameObject.name);
+        if (AudioListener.volume == 0) v.AppendLine("  all sound muted");
         foreach (float[] r in Gamepad.vibrations)
             v.AppendLine("  rumble: motor " + r[0] + " at " + r[1].ToString(CultureInfo.InvariantCulture) + " for " + r[2].ToString(CultureInfo.InvariantCulture) + " s");
         Gamepad.vibrations.Clear();
