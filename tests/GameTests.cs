@@ -163,9 +163,7 @@ public class GameTests
     [Fact]
     public void UndoRedoAndRestartStepThroughTheMoves()
     {
-        Fresh();
-        StartSlot(1);
-        Walk("D R9 D");
+        EnterLevel86();
         GameObject a = PipeAt("Level 86", 27, -14), b = PipeAt("Level 86", 27, -15);
         Walk("D L");
         Assert.Equal(new Vector3(26, -14, 0), PlayerAt);

@@ -50,6 +50,14 @@ static class Harness
         Run("press Return", "click StartButton", "click Slot" + slot + "Button");
     }
 
+    /// <summary>A new game, walked into Level 86: its column of two pieces, the wall below it, and a piece beside each of its start and end pipes.</summary>
+    public static void EnterLevel86()
+    {
+        Fresh();
+        StartSlot(1);
+        Walk("D R9 D");
+    }
+
     /// <summary>Steps such as "D R9 U": a direction letter, then how many presses (default 1).</summary>
     public static void Walk(string steps)
     {

@@ -6,14 +6,6 @@ using static Harness;
 /// <summary>The rules that pushing, water and undo rest on.</summary>
 public class RuleTests
 {
-    /// <summary>Into Level 86: its column of two pieces, the wall above it, and a piece beside each of its start and end pipes.</summary>
-    static void EnterLevel86()
-    {
-        Fresh();
-        StartSlot(1);
-        Walk("D R9 D");
-    }
-
     [Fact]
     public void PushesIntoAWallAStartOrAnEndPipeAreRefused()
     {

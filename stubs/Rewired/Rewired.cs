@@ -103,14 +103,13 @@ namespace Rewired
     {
         /// <summary>Each vibration given: motor, level, duration.</summary>
         public readonly List<float[]> vibrations = new List<float[]>();
-        public int stops;
         public bool supportsVibration { get { return vibrationMotorCount > 0; } }
         public int vibrationMotorCount { get; private set; }
 
         public Joystick(int motors) { vibrationMotorCount = motors; }
 
         public void SetVibration(int motorIndex, float motorLevel, float duration) { vibrations.Add(new[] { motorIndex, motorLevel, duration }); }
-        public void StopVibration() { stops++; }
+        public void StopVibration() { }
     }
 }
 

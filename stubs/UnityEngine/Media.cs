@@ -89,7 +89,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public void SetBool(string name, bool value) { parameters[name] = value; }
-        public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && (bool)v; }
         public void SetTrigger(string name) { parameters[name] = true; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
     }
@@ -101,11 +100,9 @@ namespace UnityEngine
         public float pitch = 1f;
         public bool loop;
         public bool isPlaying { get; private set; }
-        /// <summary>The clip of the last PlayOneShot, for a host to read.</summary>
-        public AudioClip lastOneShot { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip c) { lastOneShot = c; }
+        public void PlayOneShot(AudioClip c) { }
     }
 
     public static class AudioListener

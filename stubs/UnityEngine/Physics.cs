@@ -39,7 +39,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
         public Vector3 angularVelocity;
         public float maxAngularVelocity = 7f;
 
@@ -72,7 +71,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public float distance;
-        public Vector3 point;
         /// <summary>The attached Rigidbody's transform where there is one, else the collider's.</summary>
         public Transform transform
         {
@@ -174,7 +172,6 @@ namespace UnityEngine
                 best = tmin;
                 hitInfo.collider = box.col;
                 hitInfo.distance = tmin;
-                hitInfo.point = origin + dir * tmin;
             }
             return hitInfo.collider != null;
         }

@@ -127,7 +127,6 @@ namespace UnityEngine
     public struct Resolution
     {
         public int width, height;
-        public override string ToString() { return width + " x " + height; }
     }
 
     /// <summary>The stand-in display: a fixed list of modes, several sharing a width.</summary>
@@ -144,8 +143,6 @@ namespace UnityEngine
 
         public static Resolution[] resolutions { get { return (Resolution[])modes.Clone(); } }
         public static Resolution currentResolution { get { return current; } }
-        public static int width { get { return current.width; } }
-        public static int height { get { return current.height; } }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
