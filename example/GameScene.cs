@@ -409,7 +409,7 @@ public static partial class Scenes
 
         // An S whose pivot lies two rows from the row it is pushed at; a piece pushed onto the
         // filled hole then joins it to the end pipe.
-        pipes = Level(tier2, "Level 52", "S BEND", -9, -19, -2, -13, -6);
+        pipes = Level(tier2, "Level 92", "S BEND", -9, -19, -2, -13, -6);
         Holes(pipes.parent, -5, -4, -15);
         Bent(pipes, true, -6, -16, new[] { 2 * up + R, 2 * up, up + R, up + 2 * R }, 2 * up + R, R, 2 * up, L);
         Pipe(pipes, "P", -4, -16, One, O, L, O, R);
@@ -417,7 +417,7 @@ public static partial class Scenes
         Pipe(pipes, "E", -3, -15, One, O, L);
 
         // A standing L tips over onto the board.
-        pipes = Level(tier2, "Level 51", "STANDING", 8, -10, 12, -5, 10, true);
+        pipes = Level(tier2, "Level 46", "STANDING", 8, -10, 12, -5, 10, true);
         Bent(pipes, false, 10, -9, new[] { O, back, R }, O, L, back, back);
         Pipe(pipes, "S", 9, -8, One, O, R);
         Pipe(pipes, "E", 10, -6, One, O, down);
@@ -495,14 +495,16 @@ public static partial class Scenes
         Block("Wood", floors, 21, -5, "WalkSound", true).GetComponent<BoxCollider>().size = new Vector3(5, 5, 1);
         Block("null", floors, 21, -8, "WalkSound", true);
 
-        // Music triggers, each a column across the path; the world's south edge.
+        // Music triggers, each a column across the path; the world's south edge, under the puzzles
+        // east of the first one, where the straight way back to the start point crosses no
+        // level's entrance.
         hud.musicTriggerContainer = Make("MusicTriggers");
         Block("MusicWest", hud.musicTriggerContainer.transform, 14, -11.5f, "MusicTrigger", true).AddComponent<MusicTrigger>().song = Clip("west");
         Block("MusicHome", hud.musicTriggerContainer.transform, 16, -11.5f, "MusicTrigger", true).AddComponent<MusicTrigger>().song = music.clip;
         foreach (Transform t in hud.musicTriggerContainer.transform) t.GetComponent<BoxCollider>().size = new Vector3(1, 2, 1);
         Transform bounds = Make("OutOfBounds").transform;
-        GameObject edge = Block("OutOfBounds (1)", bounds, 5, -21, "Untagged", true);
-        edge.GetComponent<BoxCollider>().size = new Vector3(60, 1, 1);
+        GameObject edge = Block("OutOfBounds (1)", bounds, 35, -21, "Untagged", true);
+        edge.GetComponent<BoxCollider>().size = new Vector3(19, 1, 1);
         edge.AddComponent<OutOfBounds>();
         Island(canvas);
         AroundTheWorld();

@@ -19,11 +19,8 @@ static class GameView
         StringBuilder v = new StringBuilder();
         Vector3 p = hud.player.transform.position;
         int px = Mathf.FloorToInt(p.x + 0.5f), py = Mathf.FloorToInt(p.y + 0.5f);
-        int containers = 0;
-        foreach (Transform group in hud.levelsParent.transform)
-            containers += group.name == "Level End" ? 1 : group.childCount;
         v.AppendLine("  player: (" + px + ", " + py + ")" + (hud.player.isInPuzzle ? "  in: " + hud.currentLevel : "")
-            + "  solved: " + hud.levelsSolved + " / " + containers);
+            + "  solved: " + hud.levelsSolved);
         Camera cam = hud.camPause.enabled ? hud.camPause : hud.camMain;
         Vector3 c = cam.transform.position;
         v.AppendLine("  camera: " + cam.name + " at (" + c.x.ToString("0.#") + ", " + c.y.ToString("0.#") + ")"

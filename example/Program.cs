@@ -8,6 +8,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
+/// <summary>A command that can't be carried out.</summary>
+public class UsageException : Exception { public UsageException(string message) : base(message) { } }
+
 /// <summary>
 /// The example host: starts the game at scene 0, reads commands from standard input, runs frames
 /// and prints what the camera would show.
@@ -18,9 +21,6 @@ using UnityEngine.UI;
 ///   select NAME                   the event system's selection
 ///   quit                          end the program
 /// </summary>
-/// <summary>A command that can't be carried out.</summary>
-public class UsageException : Exception { public UsageException(string message) : base(message) { } }
-
 public static class Program
 {
     /// <summary>A frame cap for settling after a command: 20 s of game time.</summary>
@@ -112,8 +112,6 @@ public static class Program
             case "right": return KeyCode.RightArrow;
             case "up": return KeyCode.UpArrow;
             case "down": return KeyCode.DownArrow;
-            case "enter": return KeyCode.Return;
-            case "esc": return KeyCode.Escape;
         }
         KeyCode k;
         if (Enum.TryParse(name, true, out k)) return k;

@@ -22,18 +22,41 @@ public class GameTests
 
         Program.Click(Find("Slot2Button"));
         List<string> scenes = new List<string>();
+        float black = 0f;
         for (int i = 0; i < 200; i++)
         {
+            if (SceneManager.GetActiveScene().name == "menu-letterbox") black = Get<Image>("FadeImage").canvasRenderer.GetAlpha();
             Engine.Frame();
             string scene = SceneManager.GetActiveScene().name;
             if (scenes.Count == 0 || scenes[scenes.Count - 1] != scene) scenes.Add(scene);
         }
+        Assert.Equal(1f, black);
         Assert.Equal(new[] { "menu-letterbox", "load", "all_scenes-newer" }, scenes);
         Assert.Equal(2, PlayerPrefs.GetInt("LastSlotPlayed"));
         Assert.Equal(new Vector3(27, -12, 0), PlayerAt);
         Assert.Equal(new Vector3(27, -13.4f, -14), Find("Main Camera").transform.position);
         Assert.Equal(1, Hud.levelsSolved);
         Assert.Equal("WallPipe", PipeAt("Level 69", 35, -14).tag);
+    }
+
+    [Fact]
+    public void Level92AndLevel46OpenGates4And5OneGateAnExit()
+    {
+        Fresh();
+        Launch();
+        SaveSlot(1, null, Levels("87", "86", "69", "75", "91", "70", "78", "53", "50", "55"));
+        StartSlot(1);
+        Assert.False(Hud.Gates3.activeSelf);
+        Walk("D L24 D D L2 D3 R4 U L4 U2 R2 U U");
+        Run("wait 5");
+        Assert.False(Hud.Gates4.activeSelf);
+        Assert.True(Hud.Gates5.activeSelf);
+
+        Walk("R16 U U U D D");
+        Run("wait 5");
+        Assert.False(Hud.Gates5.activeSelf);
+        // Twelve saved meets the last gate's count as well, but an exit opens one gate.
+        Assert.True(Hud.GateLastLevel.activeSelf);
     }
 
     [Fact]
@@ -65,7 +88,7 @@ public class GameTests
         Walk("L");
         Assert.Equal(new Vector3(17, -11, 0), PlayerAt);
         Run("wait 2");
-        Assert.True(Vector3.Distance(new Vector3(17, -12.4f, -14), Find("Main Camera").transform.position) < 0.01f);
+        Assert.True((new Vector3(17, -12.4f, -14) - Find("Main Camera").transform.position).magnitude < 0.01f);
 
         Walk("D");
         Program.Press(new[] { KeyCode.DownArrow });

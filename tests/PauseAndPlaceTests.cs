@@ -74,8 +74,10 @@ public class PauseAndPlaceTests
         Assert.False(Hud.hutInterior.activeSelf);
         Assert.Equal("Player", Get<Camera2DFollow>("Main Camera").target.name);
 
-        Walk("D2 R D10");
+        Walk("D2 R11 D10");
         Assert.Equal(new Vector3(18, -11, 0), PlayerAt);
+        Assert.False(Player.isInPuzzle);
+        Assert.Equal("", Player.levelText.text);
     }
 
     [Fact]
@@ -83,7 +85,7 @@ public class PauseAndPlaceTests
     {
         Fresh();
         Launch();
-        SaveSlot(1, null, Levels("87", "86", "69", "75", "91", "70", "78", "52", "51", "53", "50", "55", "End"));
+        SaveSlot(1, null, Levels("87", "86", "69", "75", "91", "70", "78", "92", "46", "53", "50", "55", "End"));
         StartSlot(1);
         Walk("D R10 U2");
         Assert.Equal("CameraPosition", Get<Camera2DFollow>("Main Camera").target.name);

@@ -63,7 +63,7 @@ public class PieceRuleTests
         Walk("D");
         Assert.Equal(new Vector3(10, -15, 0), PlayerAt);
         Walk("D");
-        Assert.True(Player.youDidIt || PipeAt("Level 70", 12, -17).GetComponent<WaterController>().isFlowing);
+        Assert.True(PipeAt("Level 70", 12, -17).GetComponent<WaterController>().isFlowing);
         Run("press Z", "press Z", "press Z");
         Assert.Equal(new Vector3(10, -14, 0), piece.transform.position);
         Assert.Equal(new Vector3(10, -13, 0), PlayerAt);
@@ -129,7 +129,7 @@ public class PieceRuleTests
     public void AnSWhosePivotIsOffTheAxisTipsInPlaceAndUndoPutsItsTilesBack()
     {
         Enter(-6, false);
-        GameObject s = PipeAt("Level 52", -6, -16);
+        GameObject s = PipeAt("Level 92", -6, -16);
         Vector3[] before = new Vector3[4];
         for (int i = 0; i < 4; i++) before[i] = s.transform.GetChild(i).localPosition;
         Walk("D");

@@ -81,4 +81,11 @@ public class RuleTests
         Assert.Equal(0, Hud.undoPositionIndex);
         Assert.Equal(new Vector3(27, -14, 0), PipeAt("Level 86", 27, -14).transform.position);
     }
+
+    [Fact]
+    public void ReplaceAtOverwritesFromTheIndexAndRunsPastTheEnd()
+    {
+        Assert.Equal("abXY", "abc".ReplaceAt(2, "XY"));
+        Assert.Equal("aXYd", "abcd".ReplaceAt(1, "XY"));
+    }
 }

@@ -10,7 +10,7 @@ using static Harness;
 /// <summary>The townspeople, the last puzzle and the ending.</summary>
 public class TownAndEndingTests
 {
-    static readonly string[] AllButEnd = { "87", "86", "69", "75", "91", "70", "78", "52", "51", "53", "50", "55" };
+    static readonly string[] AllButEnd = { "87", "86", "69", "75", "91", "70", "78", "92", "46", "53", "50", "55" };
 
     static int Listeners(GameHud hud)
     {

@@ -127,7 +127,7 @@ namespace Sokoban {
         }
 
         /// <summary>
-        /// Fades the text in over 0.5 s, holds it for 5 s, then hides it.
+        /// Fades the text in over 0.5 s, holds it for 5 s, then fades it out over 0.5 s and hides it.
         /// </summary>
         private IEnumerator SoBrokenText() {
             soBrokenText.canvasRenderer.SetAlpha(0f);

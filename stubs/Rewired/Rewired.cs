@@ -59,8 +59,7 @@ namespace Rewired
         static readonly Dictionary<string, KeyCode[]> buttons = new Dictionary<string, KeyCode[]> {
             { "Submit", new[] { KeyCode.Return, KeyCode.Space } }, { "Cancel", new[] { KeyCode.Escape } },
             { "Pause", new[] { KeyCode.Escape } }, { "Undo", new[] { KeyCode.Z } }, { "Redo", new[] { KeyCode.X } },
-            { "Restart", new[] { KeyCode.R } },
-            { "Horizontal", new[] { KeyCode.LeftArrow, KeyCode.RightArrow } }, { "Vertical", new[] { KeyCode.DownArrow, KeyCode.UpArrow } } };
+            { "Restart", new[] { KeyCode.R } } };
         static readonly Dictionary<string, KeyCode[]> axes = new Dictionary<string, KeyCode[]> {
             { "Horizontal", new[] { KeyCode.LeftArrow, KeyCode.RightArrow } }, { "Vertical", new[] { KeyCode.DownArrow, KeyCode.UpArrow } } };
 
@@ -115,9 +114,9 @@ namespace Rewired
 
 namespace Rewired.Platforms
 {
-    public enum EditorPlatform { None, Windows, OSX, Linux }
-    public enum Platform { Unknown, Windows, OSX, Linux }
-    public enum WebplayerPlatform { None, Windows, OSX, Linux }
+    public enum EditorPlatform { None }
+    public enum Platform { Unknown, Windows }
+    public enum WebplayerPlatform { None }
 }
 
 namespace Rewired.Utils.Interfaces

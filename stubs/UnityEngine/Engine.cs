@@ -221,7 +221,6 @@ namespace UnityEngine
         {
             foreach (Component c in go.components)
             {
-                if (c is MonoBehaviour && ((MonoBehaviour)c).awoken) Send(c, "OnDestroy");
                 if (c is MonoBehaviour) ((MonoBehaviour)c).StopAllCoroutines();
                 c.destroyed = true;
             }
@@ -233,7 +232,7 @@ namespace UnityEngine
 
         static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 
-        /// <summary>Calls a script's message method by name, if it has one; an IEnumerator one starts as a coroutine.</summary>
+        /// <summary>Calls a script's message method by name, if it has one.</summary>
         internal static void Send(Component c, string name, object arg = null)
         {
             Type type = c.GetType();
@@ -247,11 +246,7 @@ namespace UnityEngine
                 methods[key] = mi;
             }
             if (mi == null) return;
-            try
-            {
-                object result = mi.Invoke(c, mi.GetParameters().Length == 0 ? null : new object[] { arg });
-                if (result is IEnumerator) ((MonoBehaviour)c).StartCoroutine((IEnumerator)result);
-            }
+            try { mi.Invoke(c, mi.GetParameters().Length == 0 ? null : new object[] { arg }); }
             catch (TargetInvocationException e) { Log(e.InnerException); }
         }
 
@@ -271,7 +266,6 @@ namespace UnityEngine
                 y = c.routine.Current;
             }
             catch (Exception e) { c.done = true; Log(e); return; }
-            if (y is IEnumerator) y = c.owner.StartCoroutine((IEnumerator)y);
             c.waitingOn = y;
             c.yieldFrame = frame;
             if (y is WaitForSeconds) c.resumeAt = time + ((WaitForSeconds)y).seconds;
@@ -287,8 +281,6 @@ namespace UnityEngine
             if (y is WaitForEndOfFrame) return endOfFrame;
             if (endOfFrame) return false;
             if (y is WaitForSeconds) return c.yieldFrame < frame && time + 1e-9 >= c.resumeAt;
-            if (y is Coroutine) return ((Coroutine)y).done;
-            if (y is AsyncOperation) return ((AsyncOperation)y).isDone;
             return c.yieldFrame < frame;
         }
 

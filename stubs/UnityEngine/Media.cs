@@ -32,13 +32,11 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { colors[Shader.PropertyToID(name)] = value; }
         public Color GetColor(string name) { Color c; return colors.TryGetValue(Shader.PropertyToID(name), out c) ? c : Color.white; }
         public void SetFloat(int id, float value) { floats[id] = value; }
-        public void SetFloat(string name, float value) { floats[Shader.PropertyToID(name)] = value; }
         public float GetFloat(string name) { float f; return floats.TryGetValue(Shader.PropertyToID(name), out f) ? f : 0f; }
     }
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material sharedMaterial = new Material();
         bool instanced;
 
@@ -53,12 +51,12 @@ namespace UnityEngine
             set { sharedMaterial = value; instanced = false; }
         }
 
-        /// <summary>True while enabled, active and inside the view of an enabled camera.</summary>
+        /// <summary>True while active and inside the view of an enabled camera.</summary>
         public bool isVisible
         {
             get
             {
-                if (!enabled || !gameObject.activeInHierarchy) return false;
+                if (!gameObject.activeInHierarchy) return false;
                 Vector3 p = transform.position;
                 foreach (GameObject go in Engine.objects)
                 {
@@ -85,12 +83,11 @@ namespace UnityEngine
         public const float ViewWidth = 24f, ViewHeight = 14f;
     }
 
+    /// <summary>Plays no animation: what it is set to is not kept.</summary>
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        public void SetBool(string name, bool value) { parameters[name] = value; }
-        public void SetTrigger(string name) { parameters[name] = true; }
-        public void SetFloat(string name, float value) { parameters[name] = value; }
+        public void SetBool(string name, bool value) { }
+        public void SetTrigger(string name) { }
     }
 
     public class AudioSource : Behaviour

@@ -59,7 +59,6 @@ namespace UnityEngine
             Engine.objects.Add(this);
             foreach (Type type in types) if (type != typeof(RectTransform)) AddComponent(type);
         }
-        public GameObject() : this("New Game Object") { }
 
         public bool activeSelf { get { return activeSelfValue; } }
         public bool activeInHierarchy
@@ -123,7 +122,7 @@ namespace UnityEngine
         internal GameObject go;
         public GameObject gameObject { get { return go; } internal set { go = value; } }
         public Transform transform { get { return go.transform; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
+        public string tag { get { return go.tag; } }
         public override string name { get { return go.name; } set { go.name = value; } }
         public T GetComponent<T>() where T : class { return go.GetComponent<T>(); }
         public T[] GetComponentsInChildren<T>() where T : class { return go.GetComponentsInChildren<T>(); }
@@ -190,14 +189,13 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute(float height) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 
     /// <summary>
-    /// Unity's serializer never leaves a serialized array, list, string or [Serializable] class
-    /// null: a component starts with empty ones where its fields have no value.
+    /// Unity's serializer never leaves a serialized array, list or string null: a component
+    /// starts with empty ones where its public fields have no value.
     /// </summary>
     static class Serializer
     {
@@ -205,20 +203,13 @@ namespace UnityEngine
         {
             for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (f.GetValue(o) != null || f.IsInitOnly) continue;
                     Type ft = f.FieldType;
                     if (ft == typeof(string)) f.SetValue(o, "");
                     else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
-                    else if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && !ft.IsGenericType && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
-                    {
-                        object v = Activator.CreateInstance(ft);
-                        f.SetValue(o, v);
-                        FillDefaults(v);
-                    }
                 }
             }
         }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Acceleration }
 
     public class Collider : Component
     {
@@ -31,8 +31,7 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        Vector3 centerValue, sizeValue = Vector3.one;
-        public Vector3 center { get { return centerValue; } set { centerValue = value; Engine.version++; } }
+        Vector3 sizeValue = Vector3.one;
         public Vector3 size { get { return sizeValue; } set { sizeValue = value; Engine.version++; } }
     }
 
@@ -42,11 +41,10 @@ namespace UnityEngine
         public Vector3 angularVelocity;
         public float maxAngularVelocity = 7f;
 
-        /// <summary>Torque about the body's own axes; Acceleration ignores the mass.</summary>
+        /// <summary>Torque about the body's own axes, as an acceleration that ignores the mass.</summary>
         public void AddRelativeTorque(Vector3 torque, ForceMode mode)
         {
-            Vector3 w = transform.rotation * torque;
-            angularVelocity += mode == ForceMode.Acceleration || mode == ForceMode.Force ? w * Engine.FrameTime : w;
+            angularVelocity += transform.rotation * torque * Engine.FrameTime;
             if (angularVelocity.magnitude > maxAngularVelocity) angularVelocity = angularVelocity.normalized * maxAngularVelocity;
         }
 
@@ -61,7 +59,6 @@ namespace UnityEngine
 
     public class Collision
     {
-        public Collider collider;
         /// <summary>The other body's transform: its Rigidbody's where it has one.</summary>
         public Transform transform;
         public GameObject gameObject { get { return transform.gameObject; } }
@@ -184,7 +181,7 @@ namespace UnityEngine
             {
                 col = b;
                 body = rb;
-                c = pos + rot * Vector3.Scale(scale, b.center);
+                c = pos;
                 axes = new[] { rot * Vector3.right, rot * Vector3.up, rot * Vector3.forward };
                 half = new[] { Math.Abs(scale.x * b.size.x) / 2f, Math.Abs(scale.y * b.size.y) / 2f, Math.Abs(scale.z * b.size.z) / 2f };
                 Vector3 e = Vector3.zero;
@@ -265,7 +262,7 @@ namespace UnityEngine
         static Collision Contact(Collider other)
         {
             Rigidbody r = other.attachedRigidbody;
-            return new Collision { collider = other, transform = r != null ? r.transform : other.transform };
+            return new Collision { transform = r != null ? r.transform : other.transform };
         }
 
         /// <summary>To the scripts on the collider's object and, if apart, on its rigidbody's; disabled ones too, as in Unity.</summary>

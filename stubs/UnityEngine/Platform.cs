@@ -39,13 +39,11 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return current.Contains(key); }
 
-        /// <summary>Unity's key names: "a" to "z", "up", "down", "left", "right", "return", "space", "escape".</summary>
+        /// <summary>Unity's key names for the letters: "a" to "z".</summary>
         public static bool GetKey(string name)
         {
             KeyCode key;
-            if (name.Length == 1) return Enum.TryParse(name.ToUpperInvariant(), out key) && GetKey(key);
-            if (Enum.TryParse(name + "Arrow", true, out key) || Enum.TryParse(name, true, out key)) return GetKey(key);
-            return false;
+            return Enum.TryParse(name.ToUpperInvariant(), out key) && GetKey(key);
         }
     }
 

@@ -168,7 +168,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name;
-        public int buildIndex;
 
         /// <summary>The scene's top objects; those kept on load belong to no scene.</summary>
         public GameObject[] GetRootGameObjects()
@@ -191,7 +190,7 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static Scene GetActiveScene() { return new Scene { name = Engine.sceneName, buildIndex = Engine.SceneIndex(Engine.sceneName) }; }
+        public static Scene GetActiveScene() { return new Scene { name = Engine.sceneName }; }
     }
 }
 
