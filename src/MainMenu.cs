@@ -103,7 +103,8 @@ public class MainMenu : MonoBehaviour {
         
         if(PlayerPrefs.HasKey("resX")){
             // The stored mode is found in the list that the arrows step through, by width and
-            // height.
+            // height. A mode not in the list leaves the index one past the end: ScreenResDown then
+            // moves to the last entry, and ScreenResUp does nothing.
             resolutionIndex = 0;
             foreach(Resolution r in resolutions){
                 if(r.width == PlayerPrefs.GetInt("resX") && r.height == PlayerPrefs.GetInt("resY")){
@@ -121,9 +122,10 @@ public class MainMenu : MonoBehaviour {
             currentResolution.text = Screen.currentResolution.width + " x " + Screen.currentResolution.height;
         }
         
-        // Read after SetResolution so the toggle reflects the state that call requested.
-        fullScreenToggle.isOn = Screen.fullScreen;
-        if(Screen.fullScreen){
+        // Both calls above ask for full screen, which Screen.fullScreen reports only once the
+        // frame ends, so the toggle and the cursor follow the request.
+        fullScreenToggle.isOn = true;
+        if(fullScreenToggle.isOn){
             Cursor.visible = false;
         }
 
@@ -141,7 +143,8 @@ public class MainMenu : MonoBehaviour {
         languages[8] = "Japanese";
         languages[9] = "Korean";
         
-        // With no language stored, English is read, at index 0.
+        // With no language stored, English is read, at index 0. A stored language not in the
+        // list gives -1: LanguageUp then moves to index 0, and LanguageDown does nothing.
         languageIndex = System.Array.IndexOf(languages, currentLanguage.text);
 
         if(PlayerPrefs.HasKey("waterOn")){
@@ -554,7 +557,7 @@ public class MainMenu : MonoBehaviour {
     }
 
     public void ScreenResUp(){
-        if(resolutionIndex != resolutions.Count - 1){
+        if(resolutionIndex < resolutions.Count - 1){
             downButton.interactable = true;
             resolutionIndex++;
             Screen.SetResolution(resolutions[resolutionIndex].width, resolutions[resolutionIndex].height, Screen.fullScreen);
@@ -573,7 +576,7 @@ public class MainMenu : MonoBehaviour {
     }
     
     public void LanguageDown(){
-        if(languageIndex != 0){
+        if(languageIndex > 0){
             langUpButton.interactable = true;
             languageIndex--;
             

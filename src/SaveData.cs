@@ -52,7 +52,7 @@ public class SaveData : MonoBehaviour {
 		if (File.Exists(Application.persistentDataPath + "/" + gameNum + "l.dat")){
 			BinaryFormatter bf = new BinaryFormatter();
 			bf.Binder = new SaveDataBinder();
-			FileStream file = File.Open(Application.persistentDataPath + "/" + gameNum + "l.dat", FileMode.Open);
+			using FileStream file = File.Open(Application.persistentDataPath + "/" + gameNum + "l.dat", FileMode.Open);
 			PuzzleData data = (PuzzleData)bf.Deserialize(file);
 			file.Close();
 			completedPuzzles = data.completedPuzzles;
@@ -82,7 +82,7 @@ public class SaveData : MonoBehaviour {
 		if (File.Exists(Application.persistentDataPath + "/" + gameNumber + "l.dat")){
 			BinaryFormatter bf = new BinaryFormatter();
 			bf.Binder = new SaveDataBinder();
-			FileStream file = File.Open(Application.persistentDataPath + "/" + gameNumber + "l.dat", FileMode.Open);
+			using FileStream file = File.Open(Application.persistentDataPath + "/" + gameNumber + "l.dat", FileMode.Open);
 			PuzzleData data = (PuzzleData)bf.Deserialize(file);
 			file.Close();
 			completedPuzzles = data.completedPuzzles;
@@ -94,7 +94,7 @@ public class SaveData : MonoBehaviour {
 		if (File.Exists(Application.persistentDataPath + "/" + gameNumber + "p.dat")){
 			BinaryFormatter bf = new BinaryFormatter();
 			bf.Binder = new SaveDataBinder();
-			FileStream file = File.Open(Application.persistentDataPath + "/" + gameNumber + "p.dat", FileMode.Open);
+			using FileStream file = File.Open(Application.persistentDataPath + "/" + gameNumber + "p.dat", FileMode.Open);
 			PositionData data = (PositionData)bf.Deserialize(file);
 			file.Close();
 			positions = data.positions;
@@ -117,8 +117,9 @@ public class SaveData : MonoBehaviour {
 			PuzzleData data = new PuzzleData();
 			completedPuzzles.Add(puzzleName);
 			data.completedPuzzles = completedPuzzles;
-			bf.Serialize(file, data);
-			file.Close();
+			using(file){
+				bf.Serialize(file, data);
+			}
 		}
 	}
 
@@ -147,8 +148,9 @@ public class SaveData : MonoBehaviour {
 
 		PositionData data = new PositionData();
 		data.positions = positions;
-		bf.Serialize(file, data);
-		file.Close();
+		using(file){
+			bf.Serialize(file, data);
+		}
 	}
 }
 
@@ -163,15 +165,20 @@ class PositionData{
 }
 
 /// <summary>
-/// Deserialization only resolves the save classes, generic collections, string and float. Any other
-/// type name throws, which rejects unexpected types in save files.
+/// Deserialization only resolves the save classes, generic collections of string and float, string
+/// and float. Any other type name throws, which rejects unexpected types in save files.
 /// </summary>
 sealed class SaveDataBinder : SerializationBinder{
 	public override System.Type BindToType(string assemblyName, string typeName){
 		if(typeName == typeof(PuzzleData).FullName || typeName == typeof(PositionData).FullName
 			|| typeName.StartsWith("System.Collections.Generic.", System.StringComparison.Ordinal)
 			|| typeName == "System.String" || typeName == "System.Single"){
-			return System.Type.GetType(typeName + ", " + assemblyName);
+			System.Type type = System.Type.GetType(typeName + ", " + assemblyName);
+			// A collection's type arguments are types too: each must be string or float.
+			if(!typeName.StartsWith("System.Collections.Generic.", System.StringComparison.Ordinal)
+				|| (type != null && type.IsGenericType && System.Array.TrueForAll(type.GetGenericArguments(), t => t == typeof(string) || t == typeof(float)))){
+				return type;
+			}
 		}
 		throw new SerializationException("Unexpected type in save data: " + typeName);
 	}

@@ -57,6 +57,12 @@ public class GameTests
         Assert.False(Hud.Gates5.activeSelf);
         // Twelve saved meets the last gate's count as well, but an exit opens one gate.
         Assert.True(Hud.GateLastLevel.activeSelf);
+
+        // A bonus level does not count toward the last gate.
+        SaveSlot(2, null, Levels("87", "86", "69", "75", "91", "70", "78", "92", "46", "53", "50"));
+        Get<SaveData>("SaveData").SavePuzzles("Bonus 1");
+        StartSlot(2);
+        Assert.True(Hud.GateLastLevel.activeSelf);
     }
 
     [Fact]
@@ -204,6 +210,9 @@ public class GameTests
         Assert.Equal(new Vector3(27, -13, 0), PlayerAt);
         Assert.Equal(new Vector3(27, -14, 0), a.transform.position);
         Assert.Equal("can", Hud.GetComponent<AudioSource>().clip.name);
+        // The restart dropped the undone step: redo after an undo comes back to the restart.
+        Run("press Z", "press X");
+        Assert.Equal(new Vector3(27, -13, 0), PlayerAt);
     }
 
     [Fact]

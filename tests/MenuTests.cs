@@ -137,6 +137,14 @@ public class MenuTests
         Assert.Equal("ResolutionUp", Selected);
         Run("press Right");
         Assert.Equal("1280 x 720", Text("CurrentResolution"));
+
+        PlayerPrefs.SetInt("resX", 1600);
+        PlayerPrefs.SetInt("resY", 900);
+        Launch();
+        Run("click SettingsButton", "select ResolutionUp", "press Right");
+        Assert.Equal("1600 x 900", Text("CurrentResolution"));
+        Run("click ResolutionDown");
+        Assert.Equal("1920 x 1200", Text("CurrentResolution"));
     }
 
     [Fact]
@@ -162,6 +170,13 @@ public class MenuTests
         Assert.False(Get<Button>("LanguageUp").interactable);
         Run("press Escape", "click StartButton");
         Assert.Equal("새 게임", Text("Slot1Text"));
+
+        PlayerPrefs.SetString("Language", "Klingon");
+        Launch();
+        Run("click SettingsButton", "select LanguageDown", "press Left");
+        Assert.Equal("Klingon", Text("CurrentLanguage"));
+        Run("click LanguageUp");
+        Assert.Equal("English", Text("CurrentLanguage"));
     }
 
     [Fact]

@@ -83,7 +83,14 @@ public class SaveSlotTests
             new BinaryFormatter().Serialize(file, new System.Version(1, 2));
 #pragma warning restore SYSLIB0011
         }
+        using (FileStream file = File.Create(Path.Combine(dir, "2l.dat")))
+        {
+#pragma warning disable SYSLIB0011
+            new BinaryFormatter().Serialize(file, new System.Collections.Generic.List<int> { 1 });
+#pragma warning restore SYSLIB0011
+        }
         SaveData save = NewSaveData();
         Assert.Throws<SerializationException>(() => save.LoadGame(1));
+        Assert.Throws<SerializationException>(() => save.MenuText(2));
     }
 }

@@ -1402,7 +1402,7 @@ namespace Sokoban
 							doRotation = false;
 						}
 					}
-					else
+					else if (hit.tag != "Tile")
 					{
 						RotatePercentage(-hit.transform.position.z, -child.position.z, false);
 	
@@ -2158,9 +2158,9 @@ namespace Sokoban
 	
 								foreach (FallingMagnet fm in magnets)
 								{
-									// Only magnets already below the board are moved along with
-									// the drop.
-									if (fm.GO.transform.position.z < -.5f)
+									// Only magnets that were raised above the board when the
+									// drop began are moved along with it.
+									if (fm.startPosition.z < -.5f)
 									{
 										fm.GO.transform.position = Vector3.Lerp(fm.startPosition, fm.endPosition, holeTime);
 									}

@@ -293,10 +293,10 @@ namespace Sokoban{
             return false;
         }
         private bool CompletedLast(){
-            // This passes when completed puzzles number at least one less than the regular
-            // containers. Bonus levels and other saved entries also count toward
-            // completedPuzzles.Count.
-            if (completedPuzzles.Count >= levelContainers.Count - 1){
+            // This passes when solved regular containers number at least one less than all of
+            // them, every one but Level End. levelsSolved leaves out bonus levels and other saved
+            // entries.
+            if (levelsSolved >= levelContainers.Count - 1){
                 return true;
             }
             return false;

@@ -852,10 +852,14 @@ namespace Sokoban {
         }
 
         /// <summary>
-        /// Appends the start position as a new entry instead of truncating, so a restart can itself
-        /// be undone.
+        /// Drops the undone steps as a new move does, then appends the start position as a new
+        /// entry instead of truncating, so a restart can itself be undone.
         /// </summary>
         public void Restart() {
+            int undone = undoPositions.Count - (gameHud.undoPositionIndex + 1);
+            undoPositions.RemoveRange(gameHud.undoPositionIndex + 1, undone);
+            undoDirections.RemoveRange(gameHud.undoPositionIndex + 1, undone);
+            gameHud.DeleteAltHistory(gameHud.undoPositionIndex + 1, undone);
             transform.position = initialPosition;
             undoPositions.Add(initialPosition);
             undoDirections.Add("down");
