@@ -47,42 +47,42 @@ public class Camera2DFollow : MonoBehaviour
 
 		if(target != null && !gameHud.isPaused && follow)
 		{
-			Vector3 newPosi;
+			Vector3 targetPosition;
 			if(target.tag == "Player")
 			{
-				newPosi = target.position + new Vector3(0,-1.4f, -14);
+				targetPosition = target.position + new Vector3(0,-1.4f, -14);
 			}
 			else if(target.name == "Gates 1")
 			{
-				newPosi = new Vector3(35, 13, -8);
+				targetPosition = new Vector3(35, 13, -8);
 			}
 			else if(target.name == "Gates 2")
 			{
-				newPosi = new Vector3(45, 20.5f, -8);
+				targetPosition = new Vector3(45, 20.5f, -8);
 			}
 			else if(target.name == "Gates 3")
 			{
-				newPosi = new Vector3(64, 34.5f, -8);
+				targetPosition = new Vector3(64, 34.5f, -8);
 			}
 			else if(target.name == "Gates 4")
 			{
-				newPosi = new Vector3(36, 54, -8);
+				targetPosition = new Vector3(36, 54, -8);
 			}
 			else if(target.name == "Gates 5")
 			{
-				newPosi = new Vector3(-1.5f, 26.5f, -8);
+				targetPosition = new Vector3(-1.5f, 26.5f, -8);
 			}
 			else if(target.name == "Gate End")
 			{
-				newPosi = new Vector3(-36, 28, -8);
+				targetPosition = new Vector3(-36, 28, -8);
 			}
 			else
 			{
 				// Other targets keep their own z, with only the 1.4 drop.
-				newPosi = target.position + new Vector3(0, -1.4f, 0);
+				targetPosition = target.position + new Vector3(0, -1.4f, 0);
 			}
 			// Damping is the SmoothDamp time; LevelSet3 sets 0 to snap and 30 for a slow drift.
-			transform.position = Vector3.SmoothDamp(transform.position, newPosi, ref currentVelocity, damping);
+			transform.position = Vector3.SmoothDamp(transform.position, targetPosition, ref currentVelocity, damping);
 		}
 	}
 }

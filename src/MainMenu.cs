@@ -211,7 +211,7 @@ public class MainMenu : MonoBehaviour {
         // Written every time the menu starts, for use by code that runs after the menu.
         PlayerPrefs.SetInt("loadedFromMainMenu", 1);
         fading.BeginFade(-1);
-        StartCoroutine(LoadThat());
+        StartCoroutine(LoadWorldScene());
     }
 
     bool canLoad;
@@ -219,7 +219,7 @@ public class MainMenu : MonoBehaviour {
     /// Holds scene activation until canLoad is set, so the scene can load in the background and
     /// switch in later.
     /// </summary>
-    IEnumerator LoadThat() {
+    IEnumerator LoadWorldScene() {
         yield return null;
         AsyncOperation ao = SceneManager.LoadSceneAsync("all_scenes-newer");
         ao.allowSceneActivation = false;
@@ -349,15 +349,15 @@ public class MainMenu : MonoBehaviour {
     }
 
     public void StartGameOne(){
-        StartCoroutine(LoadIt(1));
+        StartCoroutine(LoadSlot(1));
     }
 
     public void StartGameTwo(){
-        StartCoroutine(LoadIt(2));
+        StartCoroutine(LoadSlot(2));
     }
 
     public void StartGameThree(){
-        StartCoroutine(LoadIt(3));
+        StartCoroutine(LoadSlot(3));
     }
 
     /// <summary>
@@ -365,7 +365,7 @@ public class MainMenu : MonoBehaviour {
     /// </summary>
     bool isLoading;
 
-    IEnumerator LoadIt(int gameNum){
+    IEnumerator LoadSlot(int gameNum){
         if(!isLoading) {
             isLoading = true;
             PlayerPrefs.SetInt("LastSlotPlayed", gameNum);

@@ -511,11 +511,11 @@ public class WaterController : MonoBehaviour
                     {
                         if (gameHud.positions.ContainsKey("Position" + saveName + i + "x"))
                         {
-                            Vector3 posc = new Vector3(gameHud.positions["Position" + saveName + i + "x"],
+                            Vector3 childPosition = new Vector3(gameHud.positions["Position" + saveName + i + "x"],
                             gameHud.positions["Position" + saveName + i + "y"],
                             gameHud.positions["Position" + saveName + i + "z"]);
 
-                            grandChild.transform.localPosition = posc;
+                            grandChild.transform.localPosition = childPosition;
                         }
                         i++;
                     }
@@ -543,8 +543,8 @@ public class WaterController : MonoBehaviour
                 int i = 1; //start at 1 so the extended transform child will be equal to 1
                 foreach (Transform grandChild in transform)
                 {
-                    Vector3 posc = RoundPosition(grandChild.transform.localPosition);
-                    gameHud.AddPosition("Position" + saveName + i, posc);
+                    Vector3 childPosition = RoundPosition(grandChild.transform.localPosition);
+                    gameHud.AddPosition("Position" + saveName + i, childPosition);
                     i++;
                 }
             }

@@ -132,7 +132,7 @@ namespace Sokoban
 	
 		private void OnEnable()
 		{
-			ResetThemTings();
+			ResetPushState();
 		}
 
 		/// <summary>
@@ -180,7 +180,7 @@ namespace Sokoban
 			}
 		}
 	
-		public void ResetThemTings()
+		public void ResetPushState()
 		{
 			magnetsChecked.Clear();
 			rotateDir = Vector3.zero;
@@ -270,7 +270,7 @@ namespace Sokoban
 		/// </summary>
 		public void ShouldRotate(GameObject axis, Vector3 dir)
 		{
-			bool doIt = false;
+			bool tips = false;
 	
 			GameObject jointHit = null;
 	
@@ -381,24 +381,24 @@ namespace Sokoban
 				{
 					foreach (GameObject g in jointTiles)
 					{
-						bool doDewIt = false;
+						bool linedUp = false;
 	
 						if (dir == Vector3.up || dir == Vector3.down)
 						{
 							if (FastApprox(aheadChild.transform.position.x, g.transform.position.x, .25f))
 							{
-								doDewIt = true;
+								linedUp = true;
 							}
 						}
 						else if (dir == Vector3.right || dir == Vector3.left)
 						{
 							if (FastApprox(aheadChild.transform.position.y, g.transform.position.y, .25f))
 							{
-								doDewIt = true;
+								linedUp = true;
 							}
 						}
 	
-						if (doDewIt)
+						if (linedUp)
 						{
 							rotatePath++;
 	
@@ -434,7 +434,7 @@ namespace Sokoban
 				// The block tips only if every cell it swings onto is an open hole.
 				if (rotatePath == holePath)
 				{
-					doIt = true;
+					tips = true;
 					rotateIntoHole = true;
 					doRotation = true;
 				}
@@ -446,7 +446,7 @@ namespace Sokoban
 				{
 					if (rotatePath == holePath)
 					{
-						doIt = true;
+						tips = true;
 						rotateIntoHole = true;
 						doRotation = false;
 						rotatePercent = 1f / magnetPath;
@@ -458,7 +458,7 @@ namespace Sokoban
 				}
 			}
 			
-			if (doIt)
+			if (tips)
 			{
 				axisTile = axis;
 	
@@ -507,7 +507,7 @@ namespace Sokoban
 		/// <summary>
 		/// Checks whether this block, and everything it would push or drag, can move one cell in
 		/// the given direction. On success it adds itself to player.cubesToMove. Along the way it
-		/// sets the rotation flags that move() reads, so ResetThemTings must run before each new
+		/// sets the rotation flags that move() reads, so ResetPushState must run before each new
 		/// check.
 		/// </summary>
 		public bool CanMove(Vector3 direction, bool checkMagnets)
@@ -782,13 +782,13 @@ namespace Sokoban
 					{
 						cubesChecked.Add(magnet.Key.gameObject);
 
-						bool mrpRecursive = false;
+						bool chainGoesOn = false;
 		
 						if (FastApprox(magnet.Value.z, 0f, .25f) == false)
 						{
 							AssignAxis(magnet.Key.gameObject);
 							MagnetRotationPath(magnet.Key.transform, direction);
-							mrpRecursive = true;
+							chainGoesOn = true;
 						}
 						else
 						{
@@ -798,7 +798,7 @@ namespace Sokoban
 								{
 									AssignAxis(magnet.Key.gameObject);
 									MagnetRotationPath(magnet.Key.transform, direction);
-									mrpRecursive = true;
+									chainGoesOn = true;
 								}
 							}
 							else
@@ -807,16 +807,16 @@ namespace Sokoban
 								{
 									AssignAxis(magnet.Key.gameObject);
 									MagnetRotationPath(magnet.Key.transform, direction);
-									mrpRecursive = true;
+									chainGoesOn = true;
 								}
 							}
 						}
 
 						WaterController last = magnet.Key;
 
-						while (mrpRecursive)
+						while (chainGoesOn)
 						{
-							mrpRecursive = false;
+							chainGoesOn = false;
 
 							foreach (KeyValuePair<WaterController, Vector3> subMagnet in last.magnetsTouching)
 							{
@@ -826,7 +826,7 @@ namespace Sokoban
 									MagnetRotationPath(subMagnet.Key.transform, direction);
 									cubesChecked.Add(subMagnet.Key.gameObject);
 									last = subMagnet.Key;
-									mrpRecursive = true;
+									chainGoesOn = true;
 								}
 							}
 						}

@@ -168,7 +168,7 @@ namespace Sokoban {
             // Clears push flags left over from the previous attempt before the cube chain is
             // tested again.
             foreach (var cube in gameHud.cubes) {
-                cube.ResetThemTings();
+                cube.ResetPushState();
             }
 
             direction = Vector3.zero;
@@ -205,9 +205,9 @@ namespace Sokoban {
                     RaycastHit raycast;
                     if (Physics.Raycast(col.transform.position, Vector3.forward, out raycast, 1f)) {
                         if (raycast.transform.gameObject.tag == "Tile" || raycast.transform.gameObject.tag == "Crate" || raycast.transform.gameObject.tag == "WallPipe") {
-                            Collider[] hitwall = Physics.OverlapSphere(targetPosition, 0.25f);
-                            foreach (Collider colider in hitwall) {
-                                if (colider.transform.parent.transform == raycast.transform) {
+                            Collider[] hitWalls = Physics.OverlapSphere(targetPosition, 0.25f);
+                            foreach (Collider wall in hitWalls) {
+                                if (wall.transform.parent.transform == raycast.transform) {
                                     if (!failingToPush) {
                                         StartCoroutine(FailToPush(direction));
                                     }
