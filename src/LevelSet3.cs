@@ -56,7 +56,7 @@ public class LevelSet3 : MonoBehaviour
             if(outOfBoundsToDisable == null)
             {
                 // If OutOfBounds has no such child, its siblings are searched instead.
-                t = t.parent.transform;
+                t = t.parent;
                 foreach(Transform child in t)
                 {
                     if(child.name == "OutOfBounds (10)")

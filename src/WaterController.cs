@@ -106,14 +106,14 @@ public class WaterController : MonoBehaviour
 
         // Assumes the pipe sits two levels below the level object, whose name is the key for
         // completed levels; a pipe with fewer parents throws here.
-        if (!isFinalPipe && gameHud.CompletedLevel(transform.parent.transform.parent.transform.name))
+        if (!isFinalPipe && gameHud.CompletedLevel(transform.parent.parent.name))
         {
             SolvedPosition();
             WaterOff();
             SetPipeColor(colorEnd);
             // Disabling stops Update, so the solved colour set just before is never reset to the
             // start colour.
-            this.enabled = false;
+            enabled = false;
         }
 
         if (isStart)

@@ -629,7 +629,7 @@ namespace Sokoban
 	
 								foreach (Collider c in tilesToCheck)
 								{
-									if (c.transform == h || c.transform.parent.transform == h)
+									if (c.transform == h || c.transform.parent == h)
 									{
 										rotateAtAll = false;
 									}
@@ -820,7 +820,7 @@ namespace Sokoban
 
 							foreach (KeyValuePair<WaterController, Vector3> subMagnet in last.magnetsTouching)
 							{
-								if (cubesChecked.Contains(subMagnet.Key.gameObject) == false && subMagnet.Key.gameObject != base.gameObject)
+								if (cubesChecked.Contains(subMagnet.Key.gameObject) == false && subMagnet.Key.gameObject != gameObject)
 								{
 									AssignAxis(subMagnet.Key.gameObject);
 									MagnetRotationPath(subMagnet.Key.transform, direction);
@@ -934,7 +934,7 @@ namespace Sokoban
 						{
 							bool abortTag = true;
 
-							foreach (Transform subChild in col.transform.parent.transform)
+							foreach (Transform subChild in col.transform.parent)
 							{
 								if (subChild.tag == "Tile")
 								{
@@ -1884,7 +1884,7 @@ namespace Sokoban
 								{
 									if (col.tag == "Tile" || col.tag == "Wall")
 									{
-										if (col.transform.parent.transform != transform)
+										if (col.transform.parent != transform)
 										{
 											shouldFall = false;
 										}
@@ -2075,7 +2075,7 @@ namespace Sokoban
 	
 											foreach (Collider sTileC in sTilesToCheck)
 											{
-												if (sTileC.tag == "Wall" || (sTileC.tag == "Tile" && w.magnetLinks.Contains(sTileC.transform.parent.gameObject) == false && sTileC.transform.parent.transform != magnet.transform))
+												if (sTileC.tag == "Wall" || (sTileC.tag == "Tile" && w.magnetLinks.Contains(sTileC.transform.parent.gameObject) == false && sTileC.transform.parent != magnet.transform))
 												{
 													tilesInHole--;
 												}
@@ -2100,7 +2100,7 @@ namespace Sokoban
 
 							foreach (Collider c in tilesToCheck)
 							{
-								if (c.tag == "Wall" || (c.tag == "Tile" && c.transform.parent.transform != transform))
+								if (c.tag == "Wall" || (c.tag == "Tile" && c.transform.parent != transform))
 								{
 									tilesInHole--;
 								}

@@ -336,7 +336,7 @@ namespace Sokoban{
             foreach (CubeController i in cubes){
                 // A cube's grandparent is the level container, whose name is the key saved in
                 // completedPuzzles.
-                if (completedPuzzles.Contains(i.transform.parent.transform.parent.name)){ // don't clear solved puzzle history.
+                if (completedPuzzles.Contains(i.transform.parent.parent.name)){ // don't clear solved puzzle history.
                     break;
                 }
 
@@ -656,7 +656,7 @@ namespace Sokoban{
             waters = new WaterController[2];
             waters[0] = finalPipe.GetComponent<WaterController>();
             // The start pipe's WaterController sits two levels above the opening object.
-            waters[1] = finalStartPipeOpening.transform.parent.transform.parent.GetComponent<WaterController>();
+            waters[1] = finalStartPipeOpening.transform.parent.parent.GetComponent<WaterController>();
 
             // If the player's history is longer than the final pipe's, the pipe's history is
             // extended so undo indices line up.
@@ -874,7 +874,7 @@ namespace Sokoban{
                                                 }
                                             }
                                             
-                                            if (h.transform.parent.transform != c.transform && !c.water.magnetLinks.Contains(h.transform.parent.gameObject) && !inFaller){
+                                            if (h.transform.parent != c.transform && !c.water.magnetLinks.Contains(h.transform.parent.gameObject) && !inFaller){
                                                 canFall = false;
                                             }
                                         }
@@ -903,7 +903,7 @@ namespace Sokoban{
                                                 }
                                             }
                                             
-                                            if (!inFaller && j.transform.parent.transform != c.transform && !c.water.magnetLinks.Contains(j.transform.parent.gameObject)){
+                                            if (!inFaller && j.transform.parent != c.transform && !c.water.magnetLinks.Contains(j.transform.parent.gameObject)){
                                                 canFall = false;
                                             }
                                         }

@@ -207,7 +207,7 @@ namespace Sokoban {
                         if (raycast.transform.gameObject.tag == "Tile" || raycast.transform.gameObject.tag == "Crate" || raycast.transform.gameObject.tag == "WallPipe") {
                             Collider[] hitWalls = Physics.OverlapSphere(targetPosition, 0.25f);
                             foreach (Collider wall in hitWalls) {
-                                if (wall.transform.parent.transform == raycast.transform) {
+                                if (wall.transform.parent == raycast.transform) {
                                     if (!failingToPush) {
                                         StartCoroutine(FailToPush(direction));
                                     }
@@ -568,7 +568,7 @@ namespace Sokoban {
                 // A hut trigger swaps the exterior for the interior among its grandparent's
                 // children and moves the camera to its CamPosition.
                 if (other.transform.parent.name == "HutTrigger") {
-                    foreach (Transform child1 in other.transform.parent.transform.parent.transform) {
+                    foreach (Transform child1 in other.transform.parent.parent) {
                         if (child1.name == "CamPosition") {
                             camFollow.target = child1;
                         }
@@ -615,7 +615,7 @@ namespace Sokoban {
             } else if (other.gameObject.tag == "TriggerExit") {
                 if (other.transform.parent.name == "HutTrigger") {
                     camFollow.target = transform;
-                    foreach (Transform child2 in other.transform.parent.transform.parent.transform) {
+                    foreach (Transform child2 in other.transform.parent.parent) {
                         if (child2.name == "Exterior") {
                             child2.gameObject.SetActive(true);
                         }
